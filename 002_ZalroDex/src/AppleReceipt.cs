@@ -1,0 +1,10 @@
+namespace ZalroDex
+{
+    class AppleReceipt
+    {
+        public string receipt { get; set; }
+        public AppleReceipt()
+        {
+        }
+    }
+}

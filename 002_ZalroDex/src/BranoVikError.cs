@@ -1,0 +1,9 @@
+namespace ZalroDex
+{
+    class BranoVikError
+    {
+        public string scope { get; set; }
+        public string errorStr { get; set; }
+    }
+
+}

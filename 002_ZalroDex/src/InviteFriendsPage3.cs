@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace ZalroDex
+{
+    /// <summary>
+    /// Empty page with no content; pushing it shows a blank screen.
+    /// </summary>
+    public class InviteFriendsPage3 : ContentPage
+    {
+        public InviteFriendsPage3()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZalroDex
+{
+    class UserInvite
+    {
+        public string type { get; set; }
+        public string key { get; set; }
+    }
+}
