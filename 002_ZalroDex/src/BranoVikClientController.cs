@@ -151,8 +151,8 @@ namespace ZalroDex
             {
                 Loading = 0;
 
-                login?.Trim();
-                password?.Trim();
+                login = login?.Trim();
+                password = password?.Trim();
 
                 if (string.IsNullOrEmpty(login))
                 {

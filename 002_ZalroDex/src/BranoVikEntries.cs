@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Timers;
 using ZalroDex;
-using ZalroDex.UI.Nav;
-using ZalroDex.UI.Pager;
-using ZalroDex.ViewModels;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Translation;

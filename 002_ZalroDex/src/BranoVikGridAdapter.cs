@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Org.Json;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
-using static Android.Renderscripts.ScriptGroup;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
-using static ZalroDex.BranoVikNodeView;
 using FFImageLoading;
 
 namespace ZalroDex

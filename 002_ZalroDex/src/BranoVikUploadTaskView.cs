@@ -57,7 +57,7 @@ namespace ZalroDex
 						{
 							// Size is formatted once here; later changes to info.Size are not
 							// reflected until the context changes again.
-							sizeLabel.Text = ValueConverter.SizeToString(info.Size);
+							sizeLabel.Text = ValueConverter.SizeToString((long)info.Size);
 						}
 					} else {
 						Reset();

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Android.Media;
 using Android.Provider;
 using Newtonsoft.Json;
-using Plugin.Permissions.Abstractions;
 using Refractored.XamForms.PullToRefresh;
 using Translation;
 using Xamarin.Essentials;

@@ -1,4 +1,4 @@
-using ZalroDex.Translation;
+using Translation;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using System;

@@ -91,7 +91,7 @@ namespace ZalroDex
 		private string password;
 
 		private DateTime latestHttpCall;
-		private static readonly string BASE_URL = "https://files.example";
+		private static readonly string BASE_URL = System.Environment.GetEnvironmentVariable("ZALRODEX_API_URL") ?? "https://files.example";
 		private static readonly string BASE_URL_HOST = "files.example";
 		private static readonly string BASE_URL_SCHEME = "https";
 		private static readonly string API_PATH = "/api/1.0";
@@ -232,7 +232,7 @@ namespace ZalroDex
 		/// </summary>
 		public static UriBuilder Url(String api, BranoVikQueryStr query = null) 
 		{
-			var builder = new UriBuilder(BASE_URL_SCHEME, BASE_URL_HOST);
+			var builder = new UriBuilder(BASE_URL);
 
 			builder.Path = API_PATH + "/" + api;
 			if (query != null)
@@ -299,7 +299,7 @@ namespace ZalroDex
 
 		private string GetOAuth2SecurityString()
 		{
-			var buffer = Convert.FromBase64String("PLACEHOLDERCLIENTCREDENTIALS");
+			var buffer = Convert.FromBase64String(System.Environment.GetEnvironmentVariable("ZALRODEX_CLIENT_CREDENTIALS") ?? "PLACEHOLDERCLIENTCREDENTIALS");
 			return Encoding.UTF8.GetString(buffer, 0, buffer.Length);
 		}
 

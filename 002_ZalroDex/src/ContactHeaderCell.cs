@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using FFImageLoading.Forms;
-using FFImageLoading.Forms.Platform;
 using Android.OS;
 
 namespace ZalroDex

@@ -27,7 +27,7 @@ namespace ZalroDex{
 			var sizeLabel = addInfo(Translation.BranoVikLoc.Size);
 			// The size is shown in readable form by ValueConverter.SizeToString instead of as a
 			// raw byte count.
-			sizeLabel.Text = ValueConverter.SizeToString(file.Size);
+			sizeLabel.Text = ValueConverter.SizeToString((long)file.Size);
 
 			var createdAtLabel = addInfo(Translation.BranoVikLoc.Created);
 			createdAtLabel.Text = file.CreationDate.ToString();

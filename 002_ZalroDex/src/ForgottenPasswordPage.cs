@@ -50,10 +50,10 @@ namespace ZalroDex
                 Padding = SizeHelper.Margin,
             };
 
-            stckMain.Children.Add(txtNicknameOrEmail);
-            stckMain.Children.Add(new Frame { BackgroundColor = Color.Transparent, Padding = new Thickness(0, SizeHelper.MarginBig) });
+            ((StackLayout)stckMain).Children.Add(txtNicknameOrEmail);
+            ((StackLayout)stckMain).Children.Add(new Frame { BackgroundColor = Color.Transparent, Padding = new Thickness(0, SizeHelper.MarginBig) });
 
-            stckMain.Children.Add(new StackLayout
+            ((StackLayout)stckMain).Children.Add(new StackLayout
             {
 				Orientation = StackOrientation.Vertical,
                 HorizontalOptions = LayoutOptions.FillAndExpand,

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 
 namespace ZalroDex

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using ZalroDex.Commons;
 using Xamarin.Forms.Xaml;
 
 namespace ZalroDex

@@ -1,8 +1,5 @@
 using System.Timers;
 using ZalroDex;
-using ZalroDex.UI.Nav;
-using ZalroDex.UI.Pager;
-using ZalroDex.ViewModels;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Translation;

@@ -7,6 +7,8 @@ using Android.Content;
 using AndroidX.MediaRouter.App;
 using Android.Gms.Cast.Framework;
 
+[assembly: ExportRenderer(typeof(ZalroDex.CastButton), typeof(ZalroDex.Droid.CastButtonRenderer))]
+
 namespace ZalroDex.Droid {
     public class CastButtonRenderer : Xamarin.Forms.Platform.Android.ViewRenderer<Xamarin.Forms.View, MediaRouteButton> {
         public CastButtonRenderer(Context context)

@@ -16,8 +16,9 @@ using Android.Provider;
 using Java.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using ZalroDex.Utils;
 using Android.Webkit;
+
+[assembly: Xamarin.Forms.Dependency(typeof(ZalroDex.Droid.MediaService_Droid))]
 
 namespace ZalroDex.Droid
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZalroDex.Utils;
 using System.IO;
 
 using Newtonsoft.Json.Linq;
@@ -12,6 +11,8 @@ using Xamarin.Forms;
 using Android.Content;
 using AndroidApp = Android.App;
 using Json = Newtonsoft.Json;
+
+[assembly: Xamarin.Forms.Dependency(typeof(ZalroDex.Droid.StoredAccount_Droid))]
 
 namespace ZalroDex.Droid
 {

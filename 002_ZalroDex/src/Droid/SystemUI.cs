@@ -1,5 +1,7 @@
 using Android.Views;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalroDex.Droid.SystemUI))]
+
 namespace ZalroDex.Droid
 {
     /// <summary>

@@ -16,7 +16,6 @@ using Android.Provider;
 using Java.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using ZalroDex.Utils;
 using AndroidX.LocalBroadcastManager.Content;
 using Android.App;
 
@@ -158,7 +157,7 @@ namespace ZalroDex.Droid
                     var status = ParseUploadResult(data);
                     // A (0,0,0) result means the server sent the node list, so the upload is
                     // complete.
-                    if (status.Item1 == 0 && status.Item2 == 0 && status.Item2 == 0)
+                    if (status.Item1 == 0 && status.Item2 == 0 && status.Item3 == 0)
                     {
                         SendBroadcast(task, 1, data, false);
                         break;

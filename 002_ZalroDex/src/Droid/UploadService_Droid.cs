@@ -9,6 +9,8 @@ using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalroDex.Droid.UploadService_Droid))]
+
 namespace ZalroDex.Droid
 {
     public class UploadService_Droid : IUploadService

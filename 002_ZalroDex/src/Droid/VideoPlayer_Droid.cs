@@ -5,6 +5,8 @@ using Android.OS;
 using System.Runtime.CompilerServices;
 using Android.Content.Res;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZalroDex.Droid.VideoPlayer_Droid))]
+
 namespace ZalroDex.Droid
 {
     public class VideoPlayer_Droid : IVideoPlayer

@@ -7,6 +7,8 @@ using pdfjs.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ZalroDex.PdfWebView), typeof(pdfjs.Droid.PdfWebViewRenderer))]
+
 namespace pdfjs.Droid
 {
     public class PdfWebViewRenderer : WebViewRenderer

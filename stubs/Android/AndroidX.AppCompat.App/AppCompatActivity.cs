@@ -1,0 +1,9 @@
+// Stands in for Android: androidx.appcompat.app.AppCompatActivity.
+using AndroidX.Fragment.App;
+
+namespace AndroidX.AppCompat.App
+{
+    public class AppCompatActivity : FragmentActivity
+    {
+    }
+}

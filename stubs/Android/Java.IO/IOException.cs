@@ -1,0 +1,8 @@
+// Stands in for Android: java.io.IOException.
+namespace Java.IO
+{
+    public class IOException : Java.Lang.Exception
+    {
+        public IOException(string message) : base(message) { }
+    }
+}
