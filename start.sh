@@ -2,7 +2,7 @@
 # Starts the stub server on this machine, then the app (examples/AndroidHost) pointed at it; Ctrl-C stops both.
 set -euo pipefail
 cd "$(dirname "$0")"
-port="${ZALRODEX_PORT:-47443}"
+port=47443
 dotnet build ZalroDex.sln -nologo -v q -clp:NoSummary -p:WarningLevel=0
 dotnet stubs/Server/bin/Debug/net10.0/ZalroDex.Server.dll --urls "https://localhost:$port" &
 server=$!

@@ -70,6 +70,7 @@ namespace ZalroDex
             offer = (other.offer != null) ? other.offer : offer;
             adultStatus = other.adultStatus;
             facebookToken = (other.facebookToken != null) ? other.facebookToken : facebookToken;
+            orderId = other.orderId;
         }
 
         /// <summary>

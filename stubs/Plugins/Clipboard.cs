@@ -10,6 +10,5 @@ namespace Plugin.Clipboard
     {
         volatile string text;
         public void SetText(string text) => this.text = text;
-        public string GetText() => text;
     }
 }

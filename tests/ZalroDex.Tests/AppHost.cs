@@ -41,8 +41,16 @@ namespace ZalroDex.Tests
         public static void ResetDevice()
         {
             Directory.CreateDirectory(DeviceDir);
-            foreach (string d in Directory.GetDirectories(DeviceDir)) Directory.Delete(d, true);
-            foreach (string f in Directory.GetFiles(DeviceDir)) File.Delete(f);
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    foreach (string d in Directory.GetDirectories(DeviceDir)) Directory.Delete(d, true);
+                    foreach (string f in Directory.GetFiles(DeviceDir)) File.Delete(f);
+                    return;
+                }
+                catch (IOException) when (attempt < 20) { Thread.Sleep(50); } // the earlier session may still be writing a file
+            }
         }
 
         static Handler StartMainThread()

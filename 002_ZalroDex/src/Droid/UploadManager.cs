@@ -124,9 +124,9 @@ namespace ZalroDex.Droid
                         else
                             if (UploadManager.clear)
                         {
-                            // The last task to see the flag resets it; earlier tasks leave it set
-                            // so remaining queued tasks are also dropped.
-                            if (UploadManager.UploadCount == 0)
+                            // The last task to see the flag (it still counts itself) resets it;
+                            // earlier tasks leave it set so remaining queued tasks are also dropped.
+                            if (UploadManager.UploadCount <= 1)
                             {
                                 UploadManager.clear = false;
                             }

@@ -72,7 +72,7 @@ namespace Android
 
         static string packageName;
 
-        // No manifest here: the package name follows the .NET Android default, com.companyname.<app assembly name, lower case>.
-        internal static string PackageName => packageName ??= "com.companyname." + (Content.PM.PackageManager.LauncherActivity?.Assembly.GetName().Name ?? "app").ToLowerInvariant();
+        // The package named by the app's AndroidManifest.xml.
+        internal static string PackageName => packageName ??= System.Xml.Linq.XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root.Attribute("package").Value;
     }
 }
