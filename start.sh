@@ -10,5 +10,5 @@ trap 'kill $server 2>/dev/null' EXIT
 export ZALRODEX_API_URL="https://localhost:$port"
 export ZALRODEX_CLIENT_CREDENTIALS="emFscm9kZXgtYXBwOnphbHJvZGV4LXNlY3JldA=="
 export SSL_CERT_FILE="$PWD/stubs/Server/localhost.crt"
-until curl -so /dev/null --cacert "$SSL_CERT_FILE" "$ZALRODEX_API_URL/"; do sleep 0.3; done
+until curl -so /dev/null --cacert "$SSL_CERT_FILE" "$ZALRODEX_API_URL/"; do kill -0 $server; sleep 0.3; done
 dotnet examples/AndroidHost/bin/Debug/net10.0/AndroidHost.dll
