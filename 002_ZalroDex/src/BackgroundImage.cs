@@ -7,7 +7,7 @@ namespace ZalroDex
 	{
 		/// <summary>
 		/// Static cache keyed by file name. Layouts built with the same name reuse one Image
-		/// instance.
+		/// instance while it has no parent layout yet, since a view can sit in one layout only.
 		/// </summary>
 		static Dictionary<string, Image> savedImages = new Dictionary<string, Image>();
 
@@ -19,9 +19,9 @@ namespace ZalroDex
 			BackgroundColor = BranovikColor.BlueSky;
 
 			Image bgImage;
-			// On a cache hit the aspect argument is not applied. With skipCache set, the new image
-			// replaces the cached one.
-			if (skipCache == false && savedImages.ContainsKey(img)) {
+			// On a cache hit the aspect argument is not applied. With skipCache set, or when the
+			// cached image is already in a layout, the new image replaces the cached one.
+			if (skipCache == false && savedImages.ContainsKey(img) && savedImages [img].Parent == null) {
 				bgImage = savedImages [img];
 			} else {
 				bgImage = new Image

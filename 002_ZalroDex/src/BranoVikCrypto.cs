@@ -143,7 +143,7 @@ namespace ZalroDex
             var random = new SecureRandom();
             var exponent = new BigInteger("10001", 16);
             var keyGen =  new RsaKeyPairGenerator();
-            var keyGenParameters =  new RsaKeyGenerationParameters(exponent, random, 1024, 1);
+            var keyGenParameters =  new RsaKeyGenerationParameters(exponent, random, 2048, 1);
             keyGen.Init(keyGenParameters);
             var keypair = keyGen.GenerateKeyPair();
 
@@ -365,7 +365,8 @@ namespace ZalroDex
             {
                 BranoVikClientController.DistantLog(e);
             }
-            if (decrypted.Length > 44)
+            // A failed decryption leaves decrypted null and returns the null ret.
+            if (decrypted != null && decrypted.Length > 44)
             {
                 byte[] from64 = Convert.FromBase64String(ret);                
                 string str = Encoding.UTF8.GetString(from64, 0, from64.Length);

@@ -379,7 +379,9 @@ namespace ZalroDex {
 
                     // The handler is attached to the collection just built, because the assignment
                     // above replaces lstFiles and a handler on the old collection would no longer
-                    // fire.
+                    // fire. A collection kept from an earlier login already has it, so it is not
+                    // attached twice.
+                    lstFiles.CollectionChanged -= OnFilesListUpdated;
                     lstFiles.CollectionChanged += OnFilesListUpdated;
                 }
 
@@ -567,6 +569,9 @@ namespace ZalroDex {
             // On supprime la ressource enfant du parent
             if (node.Parent != null && node.Parent.nodes != null)
                 node.Parent.nodes.Remove(node);
+            // Detached, so deleting the children below does not take their sizes off the
+            // ancestors a second time.
+            node.Parent = null;
 
             //  Supprime les sous ressources
             if (node.nodes != null && node.nodes.Count > 0) {

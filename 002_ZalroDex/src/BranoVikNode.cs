@@ -175,15 +175,15 @@ namespace ZalroDex
             if (type != "file")
                 return true;
             // An offline copy can only be opened by its mime type, without any server preview:
-            // video, audio, image or pdf.
+            // video, audio, image or pdf. Without a mime type it cannot be opened.
             if (offline)
             {
-                string mime = mimeType;
+                string mime = mimeType ?? "";
                 if (mime.StartsWith("video/"))
                     return true;
                 if (mime.StartsWith("audio/"))
                     return true;
-                if (mimeType.StartsWith("image/"))
+                if (mime.StartsWith("image/"))
                     return true;
                 if (mime == "application/pdf")
                     return true;

@@ -22,10 +22,10 @@ namespace ZalroDex
 		private ToolbarItem tbiNotifications;
 
         /// <summary>
-        /// Initialised before either constructor body runs; the search-results constructor then
-        /// forces it to true.
+        /// Initialised before either constructor body runs, false while no user is set; the
+        /// search-results constructor then forces it to true.
         /// </summary>
-        private Boolean hideSearchBar = BranoVikClientController.GetInstance().me.IsOverloaded();
+        private Boolean hideSearchBar = BranoVikClientController.GetInstance().me?.IsOverloaded() == true;
 
         public BranoVikNodePage(BranoVikNode node, String forceTitle = null) : base(true)
         {
@@ -52,7 +52,8 @@ namespace ZalroDex
             allNodes = new List<BranoVikNode>();
             nodes = new BranoVikNodeCollection(node.name);
 
-            BuildData(node.nodes, false);
+            // A node without a child list shows an empty page.
+            BuildData(node.nodes ?? new List<BranoVikNode>(), false);
 
             ConstructPage();
         }
@@ -259,8 +260,9 @@ namespace ZalroDex
 			{
                 Lock();
                 var searchBar = (SearchBar)sender;
-                // Lower-cased text is sent and also used in the results title.
-                String searchText = searchBar.Text.ToLower();
+                // Lower-cased text is sent and also used in the results title; a bar never typed
+                // in searches for "".
+                String searchText = (searchBar.Text ?? "").ToLower();
                 List<BranoVikNode> nodes = await BranoVikClientController.GetInstance().SearchNodes(this, searchText);
                 // A null or empty result shows "content not found" instead of opening an empty
                 // page.

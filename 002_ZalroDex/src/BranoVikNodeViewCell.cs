@@ -318,11 +318,16 @@ namespace ZalroDex
                 ContentPage nodeDetailPage = null;
                 // Offline nodes are never refetched, because they must work without a network. In
                 // other modes the field is replaced by the server copy, so later actions from this
-                // cell use the refreshed data. If the server returns null, the field becomes null
+                // cell use the refreshed data. If the server returns null, the field keeps its node
                 // and nothing opens.
                 if (mode != BranoVikNodeViewMode.BranoVikNodeOffline)
                 {
-                    node = await BranoVikClientController.GetInstance().GetNodeById(page, node.id);
+                    BranoVikNode tmpNode = await BranoVikClientController.GetInstance().GetNodeById(page, node.id);
+                    if (tmpNode == null)
+                    {
+                        return;
+                    }
+                    node = tmpNode;
                 }
 
                 if (node != null)
@@ -419,18 +424,15 @@ namespace ZalroDex
 
         public async Task openNode()
         {
+            // This is a reentrancy guard against double taps. A second call while the first is
+            // still awaiting returns at once, before the try, so it neither unlocks the page nor
+            // resets the flag while the first call is running.
+            if (isActionLocked)
+            {
+                return;
+            }
             try
             {
-                // This is a reentrancy guard against double taps. A second call while the first is
-                // still awaiting returns at once, and the finally below does not run for it until
-                // its own try is left. Since the early return is inside the try, the finally still
-                // clears the flag. That means a rejected second call also unlocks the page and
-                // resets the flag while the first call is running.
-                if (isActionLocked)
-                {
-                    return;
-                }
-
                 isActionLocked = true;
                 page.Lock();
 
@@ -622,7 +624,7 @@ namespace ZalroDex
                 await page.Navigation.PushAsync(pictureBrowserPage);
 
             }
-            else if (preview.url != null)
+            else if (url != null)
             {
                 Page pictureBrowserPage = new PictureBrowserPage(new string[] { url });
                 await page.Navigation.PushAsync(pictureBrowserPage);

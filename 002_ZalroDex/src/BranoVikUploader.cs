@@ -271,7 +271,7 @@ namespace ZalroDex
 
 				// Nothing was enqueued, so everything up to the start of this sync counts as
 				// uploaded.
-				if ( t.Result == 0 )
+				if ( !t.IsFaulted && t.Result == 0 )
 				{
 					this.lastUploadedTime = syncTime;
 					SaveTimes();
@@ -334,11 +334,11 @@ namespace ZalroDex
 				throw new Exception( "File not found" );
 			}
 			var ctrl = BranoVikClientController.GetInstance();
-			// mdate is sent as seconds counted from the local creation time.
+			// mdate is sent as seconds since the Unix epoch (UTC) of the creation time.
 			string nodeHost = await ctrl.GetUploadUrl( file.Filename, ctrl.me.node );
 			string key = BranoVikCrypto.GetUserKey( ctrl.me.id );
 			string bearer = BranoVikClientController.GetInstance().GetOAuth2Token();
-			double f_ctime = ( file.CreationDate.LocalDateTime.Subtract( new DateTime( 1970, 1, 1 ) ) ).TotalSeconds;
+			double f_ctime = ( file.CreationDate.UtcDateTime.Subtract( new DateTime( 1970, 1, 1 ) ) ).TotalSeconds;
 			UploadTask task = new UploadTask
 			{
 				LocalUrl = file.Url.StartsWith( "file://", StringComparison.CurrentCulture ) ? file.Url: localUrl,
@@ -451,14 +451,11 @@ namespace ZalroDex
 				// A non-JSON reply is read as "start-end/total". Example: "0-1048575/5000000"
 				// resumes from byte 1048576; a nonzero start restarts the upload.
 				string[] dates = data.Split( '-', '/' );
-				if ( dates.Length != 3 )
+				if ( dates.Length != 3 || !UInt32.TryParse( dates[ 0 ], out uint start ) || !UInt32.TryParse( dates[ 1 ], out uint end ) || !UInt32.TryParse( dates[ 2 ], out uint total ) )
 				{
 					this.Retry( task );
 					return;
 				}
-				uint start = UInt32.Parse( dates[ 0 ] );
-				uint end = UInt32.Parse( dates[ 1 ] );
-				uint total = UInt32.Parse( dates[ 2 ] );
 				if ( start != 0 )
 				{
 					this.Retry( task );

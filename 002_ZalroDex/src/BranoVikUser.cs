@@ -71,6 +71,8 @@ namespace ZalroDex
             adultStatus = other.adultStatus;
             facebookToken = (other.facebookToken != null) ? other.facebookToken : facebookToken;
             orderId = other.orderId;
+            autoSaveFolderId = (other.autoSaveFolderId != null) ? other.autoSaveFolderId : autoSaveFolderId;
+            unlimitedUntil = other.unlimitedUntil;
         }
 
         /// <summary>

@@ -347,7 +347,7 @@ namespace ZalroDex
         public async Task PostFacebookMessage(string facebookMessage, BranoVikUser me) 
         {
             FacebookPost post = new FacebookPost();
-            post.message = "";
+            post.message = facebookMessage;
             post.accessToken = BranoVikClientController._testFbToken;
             post.caption = "www.files.example";
             post.description = Translation.BranoVikLoc.FacebookMessageDescription;
@@ -411,12 +411,13 @@ namespace ZalroDex
 					}
 				);
 			} catch (BranoVikHttpError e) {
-				// Only a 404 body is read as the upload URL; a success response or any other HTTP
-				// error ends in a null return.
+				// Only a 404 body is read as the upload URL; any other HTTP error is passed on, and
+				// a success response ends in a null return.
 				if (e.Status == HttpStatusCode.NotFound)
 				{
 					return JsonConvert.DeserializeObject<BranoVikUploadUrl>(e.Content);
 				}
+				throw;
 			}
 			return null;
 		}

@@ -99,14 +99,22 @@ namespace ZalroDex
                     })
                 };
                 BranoVikTransfer.GetInstance().OnHasUploadOrDownloadsChanged(UpdateTransfersToolbarItem);
+                // Only a shown page follows the transfers: the shared instance lets go of it when it
+                // disappears and takes it back, with the current state, when it appears again.
+                Disappearing += (sender, e) => BranoVikTransfer.GetInstance().removeAction(UpdateTransfersToolbarItem);
+                Appearing += (sender, e) =>
+                {
+                    BranoVikTransfer.GetInstance().removeAction(UpdateTransfersToolbarItem);
+                    BranoVikTransfer.GetInstance().OnHasUploadOrDownloadsChanged(UpdateTransfersToolbarItem);
+                };
             }
         }
         //needed, because BusyContentPage gets instantiated all the time an additional method gets added
         ~BusyContentPage()
         {
             // Each page that shows the transfer icon registers UpdateTransfersToolbarItem with the
-            // shared transfer instance, so the finalizer removes it again. Otherwise callbacks
-            // pile up as pages are created.
+            // shared transfer instance, so the finalizer removes it again, for a page built but
+            // never shown and left.
             BranoVikTransfer.GetInstance().removeAction(UpdateTransfersToolbarItem);
         }
 

@@ -52,15 +52,14 @@ namespace ZalroDex{
 			double x = 0;
 			double y = 0;
 
-			// Sums X and Y up the parent chain, but stops at the first level where both sums are
-			// non-zero, so the result is not always the full screen position.
+			// Sums X and Y up the whole parent chain, which gives the screen position.
 			do
 			{
 				x += _myview.X;
 				y += _myview.Y;
 				_myview = _myview.Parent as VisualElement;
 
-			} while (_myview != null && (x == 0 || y == 0));
+			} while (_myview != null);
 
 			// Y is shifted down by the tile's own height, so the rectangle lies just below the
 			// tile, e.g. a tile at Y 100 with height 40 gives Y 140.

@@ -82,12 +82,12 @@ namespace ZalroDex
                 if (confirm)
                 {
                     await BranoVikClientController.GetInstance().DeleteContactById(this, user.id);
-                    // After deleting, a MyNetworkPage on top of the stack is reloaded before
+                    // After deleting, a MyNetworkPage just below this page is reloaded before
                     // popping, so the list no longer shows the removed contact.
                     int nbPages = Navigation.NavigationStack.Count;
-                    if (nbPages > 1 && Navigation.NavigationStack[nbPages - 1] is MyNetworkPage)
+                    if (nbPages > 1 && Navigation.NavigationStack[nbPages - 2] is MyNetworkPage)
                     {
-                        await (Navigation.NavigationStack[nbPages - 1] as MyNetworkPage).RetrieveData(false);
+                        await (Navigation.NavigationStack[nbPages - 2] as MyNetworkPage).RetrieveData(false);
                     }
                     await Navigation.PopAsync();
                 }

@@ -58,8 +58,16 @@ namespace ZalroDex
             }
 
                 // Subscribing to the offline collection lets the Share action appear as soon as a
-                // download finishes while the page is open.
+                // download finishes while the page is shown; it is left when the page disappears
+                // and taken again, with a fresh check, when it appears.
                 BranoVikDownloader.GetInstance().GetOfflineFiles().CollectionChanged += OnChange;
+                Disappearing += (sender, e) => BranoVikDownloader.GetInstance().GetOfflineFiles().CollectionChanged -= OnChange;
+                Appearing += (sender, e) =>
+                {
+                    BranoVikDownloader.GetInstance().GetOfflineFiles().CollectionChanged -= OnChange;
+                    BranoVikDownloader.GetInstance().GetOfflineFiles().CollectionChanged += OnChange;
+                    OnChange(null, null);
+                };
             // Called once by hand so a file that is already offline shows Share right away.
             OnChange(null, null);
 

@@ -12,6 +12,7 @@ namespace ZalroDex
 
         private BranoVikNode node;
         private string ownerName = "";
+        private Label ownerLabel;
 
         /// <summary>
         /// async void, so the constructor does not wait for it; errors are shown here because
@@ -41,6 +42,10 @@ namespace ZalroDex
             {
                 BranoVikClientController.DisplayUnknownError(this, x);
             }
+            finally
+            {
+                ownerLabel.Text = ownerName;
+            }
         }
 
         public DetailFolderPage(BranoVikNode node) : base("folder_fit.png", node.name)
@@ -56,11 +61,10 @@ namespace ZalroDex
                 Command = new Command(() => OnButtonOpenClicked()),
                 NumberOfTapsRequired = 1
             });
-            GetNodeOwner();
-            // ownerName is read before GetNodeOwner's network call completes, so this label is
-            // usually left empty.
-            Label ownerLabel = addInfo(Translation.BranoVikLoc.Owner);
+            // GetNodeOwner fills this label once its network call completes.
+            ownerLabel = addInfo(Translation.BranoVikLoc.Owner);
             ownerLabel.Text = ownerName;
+            GetNodeOwner();
 
             Label sizeLabel = addInfo(Translation.BranoVikLoc.Size);
             sizeLabel.SetBinding(Label.TextProperty, new Binding { Source = this.node, Converter = NodeSizeConverter });

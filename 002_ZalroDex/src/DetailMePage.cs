@@ -41,7 +41,7 @@ namespace ZalroDex
                     Label leftBranovik = addInfo("\t\t" + Translation.BranoVikLoc.LeftOnBranovik);
                     // maxStorage is in gigabytes; e.g. 2 GB with 500 MB used gives 2147483648 -
                     // 524288000 = 1623195648 bytes left.
-                    long leftSpace = this.me.maxStorage * 1024 * 1024 * 1024 - this.me.node.size;
+                    long leftSpace = (long)this.me.maxStorage * 1024 * 1024 * 1024 - this.me.node.size;
                     // Clamped at 0 so usage above quota never shows a negative size.
                     leftBranovik.Text = ValueConverter.SizeToString(Math.Max(0, leftSpace));
                 }
@@ -78,9 +78,11 @@ namespace ZalroDex
             try
             {
                 await BranoVikClientController.GetInstance().RefreshMe();
-                // Only the field is replaced; labels built in the constructor keep their old
-                // values.
                 me = BranoVikClientController.GetInstance().me;
+                // The labels are built in the constructor, so a page built from the refreshed
+                // user takes this one's place.
+                Navigation.InsertPageBefore(new DetailMePage(me), this);
+                await Navigation.PopAsync(false);
             }
             catch (BranoVikErrorNoNetwork)
             {

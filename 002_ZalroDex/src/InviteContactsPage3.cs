@@ -198,8 +198,8 @@ namespace ZalroDex
 
         var contactsToInvite = new List<DeviceContact>();
 
-        // Contacts are flagged as sent before the request, so if it fails they stay flagged and
-        // are skipped by later taps or a second "invite all".
+        // Contacts are flagged as sent before the request; if it fails they are unflagged again,
+        // so later taps or a second "invite all" still offer them.
         for (int x = 0; x < contactsRegistered.Count; x++)
         {
           if (!contactsRegistered[x].EmailSent)
@@ -212,7 +212,11 @@ namespace ZalroDex
         // The request is skipped when nothing is left to invite, but navigation still happens.
         if (contactsToInvite.Count > 0)
         {
-          await BranoVikClientController.GetInstance().SentEmailInvites(this, contactsToInvite.ToArray());
+          if (!await BranoVikClientController.GetInstance().SentEmailInvites(this, contactsToInvite.ToArray()))
+          {
+            contactsToInvite.ForEach(c => c.EmailSent = false);
+            return;
+          }
         }
 
         NavigationPage.SetHasBackButton(this, false);
@@ -252,10 +256,8 @@ namespace ZalroDex
         // send is in flight.
         if (contact.EmailSent != true)
         {
-          await BranoVikClientController.GetInstance().SentEmailInvites(this, new DeviceContact[] { contact });
-          
-          // Set only after the send returns, so a failed send leaves the contact invitable again.
-          contact.EmailSent = true;
+          // Set from the send's result, so a failed send leaves the contact invitable again.
+          contact.EmailSent = await BranoVikClientController.GetInstance().SentEmailInvites(this, new DeviceContact[] { contact });
         }
       }
       catch (BranoVikErrorNoNetwork)

@@ -170,9 +170,7 @@ namespace ZalroDex
 
         if (contact.EmailSent != true)
         {
-          await BranoVikClientController.GetInstance().SentEmailInvites(this, new DeviceContact[]{contact});
-
-          contact.EmailSent = true;
+          contact.EmailSent = await BranoVikClientController.GetInstance().SentEmailInvites(this, new DeviceContact[]{contact});
         }
       }
       catch (BranoVikErrorNoNetwork)
@@ -197,8 +195,8 @@ namespace ZalroDex
 
         var contactsToInvite = new List<DeviceContact>();
 
-        // Contacts are flagged before sending, so a failed bulk send leaves them marked sent and
-        // excluded from retries.
+        // Contacts are flagged before sending; a failed bulk send unflags them again, so they stay
+        // offered for a retry.
         for (int x = 0; x < contacts.Count; x++)
         {
           if (!contacts[x].EmailSent)
@@ -210,7 +208,11 @@ namespace ZalroDex
 
         // Unlike the previous page, the request is sent even with an empty array when every
         // contact is already invited.
-        await BranoVikClientController.GetInstance().SentEmailInvites(this, contactsToInvite.ToArray());
+        if (!await BranoVikClientController.GetInstance().SentEmailInvites(this, contactsToInvite.ToArray()))
+        {
+          contactsToInvite.ForEach(c => c.EmailSent = false);
+          return;
+        }
 
         NavigationPage.SetHasBackButton(this, true);
 

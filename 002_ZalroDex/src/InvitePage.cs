@@ -120,9 +120,9 @@ namespace ZalroDex
             {
                 Lock();
                 var search = (SearchBar)sender;
-                // Lower-cased before searching. Text can be null on an empty bar; the resulting
-                // exception goes to the generic error alert.
-                var searchString = search.Text.ToLower();
+                // Lower-cased before searching. Text is null on a bar never typed in, which
+                // searches for "".
+                var searchString = (search.Text ?? "").ToLower();
                 BranoVikContactUser user = await BranoVikClientController.GetInstance().SearchUsers(this, searchString);
 
                 if (user != null)
@@ -180,9 +180,9 @@ namespace ZalroDex
         }
         string GetMessageBody()
         {
-            // Unlike the copied link, the login is not escaped here. GetMessageBody escapes the
-            // whole body, but the link inside it still carries the raw login.
-            return BranoVikLoc.MessageSMS + " https://invite.example/u/" + BranoVikClientController.GetInstance().me.login;
+            // The login is escaped as in the copied link; the callers escape the whole body
+            // once more for the URI.
+            return BranoVikLoc.MessageSMS + " https://invite.example/u/" + Uri.EscapeDataString(BranoVikClientController.GetInstance().me.login);
         }
 
         public void OnButtonSendSMSClicked()

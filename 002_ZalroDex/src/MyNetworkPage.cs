@@ -133,6 +133,12 @@ namespace ZalroDex
 			{
 				BranoVikClientController.DisplayUnknownError(this, exp);
 			}
+			finally
+			{
+				// A successful reload replaces the list; a failed one leaves it, so its spinner is
+				// stopped here.
+				lstContacts.IsRefreshing = false;
+			}
 		}
 
 		/// <summary>
@@ -571,9 +577,9 @@ namespace ZalroDex
 				this.Lock();
 
 				SearchBar searchBar = (SearchBar)sender;
-				// A null Text throws here, and the general handler reports it as an unknown error.
-				// Search terms are lowercased before the query and in the page title.
-				string searchText = searchBar.Text.ToLower();
+				// Search terms are lowercased before the query and in the page title; a bar never
+				// typed in searches for "".
+				string searchText = (searchBar.Text ?? "").ToLower();
 
 				List<BranoVikNode> nodes = await BranoVikClientController.GetInstance().SearchNodes(this, searchText);
 

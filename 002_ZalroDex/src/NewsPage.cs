@@ -238,9 +238,6 @@ namespace ZalroDex
                 allNodes.Clear();
                 await RetrieveData(true);
                 await BranoVikClientController.GetInstance().GetContacts(this, true);
-				// IsRefreshing is reset only on success; after an exception the pull-to-refresh
-				// spinner is left running.
-				lstNews.IsRefreshing = false;
                 // Invites are reloaded with forceRefresh so the notification icon reflects the
                 // server after a pull.
                 addNotificationIconIfNeeded(true);
@@ -252,6 +249,11 @@ namespace ZalroDex
 			catch (Exception exn)
 			{
 				BranoVikClientController.DisplayUnknownError(this, exn);
+			}
+			finally
+			{
+				// Also after an exception, so the pull-to-refresh spinner always stops.
+				lstNews.IsRefreshing = false;
 			}
 		}
 
@@ -341,8 +343,8 @@ namespace ZalroDex
                 Lock();
 				SearchBar searchBar = (SearchBar)sender;
 				// Search text is lowercased before it is sent and before it appears in the results
-				// page title.
-				string searchText = searchBar.Text.ToLower();
+				// page title; a bar never typed in searches for "".
+				string searchText = (searchBar.Text ?? "").ToLower();
                 List<BranoVikNode> searchResults = await BranoVikClientController.GetInstance().SearchNodes(this, searchText);
 				// A null result and an empty list both lead to the not-found alert.
 				if (searchResults != null && searchResults.Count > 0)

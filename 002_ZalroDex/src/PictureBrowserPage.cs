@@ -66,11 +66,11 @@ namespace ZalroDex
 					{
 						if (e.Status == GestureStatus.Started)
 						{
-							// Scale, anchor and translation are read and written on the page
-							// Content, which is the whole carousel, not this image.
-							startScale = Content.Scale;
-							Content.AnchorX = 0;
-							Content.AnchorY = 0;
+							// Scale, anchor and translation are read and written on the pinched
+							// image, not on the whole carousel.
+							startScale = image.Scale;
+							image.AnchorX = 0;
+							image.AnchorY = 0;
 						}
 						if (e.Status == GestureStatus.Running)
 						{
@@ -81,34 +81,34 @@ namespace ZalroDex
 							currentScale = Math.Max(1, currentScale);
 							// The ScaleOrigin is in relative coordinates to the wrapped user interface element,
 							// so get the X pixel coordinate.
-							double renderedX = Content.X + xOffset;
+							double renderedX = image.X + xOffset;
 							double deltaX = renderedX / Width;
-							double deltaWidth = Width / (Content.Width * startScale);
+							double deltaWidth = Width / (image.Width * startScale);
 							double originX = (e.ScaleOrigin.X - deltaX) * deltaWidth;
 
 							// The ScaleOrigin is in relative coordinates to the wrapped user interface element,
 							// so get the Y pixel coordinate.
-							double renderedY = Content.Y + yOffset;
+							double renderedY = image.Y + yOffset;
 							double deltaY = renderedY / Height;
-							double deltaHeight = Height / (Content.Height * startScale);
+							double deltaHeight = Height / (image.Height * startScale);
 							double originY = (e.ScaleOrigin.Y - deltaY) * deltaHeight;
 
 							// Calculate the transformed element pixel coordinates.
-							double targetX = xOffset - (originX * Content.Width) * (currentScale - startScale);
-							double targetY = yOffset - (originY * Content.Height) * (currentScale - startScale);
+							double targetX = xOffset - (originX * image.Width) * (currentScale - startScale);
+							double targetY = yOffset - (originY * image.Height) * (currentScale - startScale);
 
 							// Apply translation based on the change in origin.
-							Content.TranslationX = Math.Min(0, Math.Max(targetX, -Content.Width * (currentScale - 1)));
-							Content.TranslationY = Math.Min(0, Math.Max(targetY, -Content.Height * (currentScale - 1)));
+							image.TranslationX = Math.Min(0, Math.Max(targetX, -image.Width * (currentScale - 1)));
+							image.TranslationY = Math.Min(0, Math.Max(targetY, -image.Height * (currentScale - 1)));
 
 							// Apply scale factor.
-							Content.Scale = currentScale;
+							image.Scale = currentScale;
 						}
 						if (e.Status == GestureStatus.Completed)
 						{
 							// Store the translation delta's of the wrapped user interface element.
-							xOffset = Content.TranslationX;
-							yOffset = Content.TranslationY;
+							xOffset = image.TranslationX;
+							yOffset = image.TranslationY;
 						}
 					};
 					image.GestureRecognizers.Add(pinch);

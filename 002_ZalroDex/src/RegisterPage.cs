@@ -180,8 +180,8 @@ namespace ZalroDex
                 txtNickname.Text = _login;
                 txtEmail.Text = _email;
 
-                // Set before the IsBusy binding below, which later drives IsEnabled from the busy
-                // state and can re-enable this field.
+                // Set before the IsBusy binding below, which then leaves this field out, so it
+                // stays read-only.
                 txtNickname.IsEnabled = false;
                 txtEmail.IsVisible = false;
                 lblOr.IsVisible = false;
@@ -223,7 +223,7 @@ namespace ZalroDex
             };
 
             // Multiple binded elements
-            txtNickname.SetBinding(VisualElement.IsEnabledProperty, new Binding("IsBusy", BindingMode.Default, NotConverter, null, null, null));
+            if (txtNickname.IsEnabled) txtNickname.SetBinding(VisualElement.IsEnabledProperty, new Binding("IsBusy", BindingMode.Default, NotConverter, null, null, null));
             // Each control is enabled only while the page is not busy, through the inverting
             // converter.
             txtEmail.SetBinding(VisualElement.IsEnabledProperty, new Binding("IsBusy", BindingMode.Default, NotConverter, null, null, null));

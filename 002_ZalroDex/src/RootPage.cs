@@ -99,8 +99,9 @@ namespace ZalroDex
             try
             {
                 // The target page is built by reflection from the menu item's type and arguments;
-                // a constructor throwing a no-network error is reported as such, and any other
-                // failure, including a missing matching constructor, gets the generic alert.
+                // a constructor throwing a no-network error (which reflection wraps) is reported
+                // as such, and any other failure, including a missing matching constructor, gets
+                // the generic alert.
                 Page displayPage = (Page)Activator.CreateInstance(menu.TargetType, menu.TargetArgs());
 
                 Detail = new NavigationPage(displayPage);
@@ -110,7 +111,7 @@ namespace ZalroDex
                 Detail.SetValue(NavigationPage.BarTextColorProperty, Color.White);
 
             }
-            catch (BranoVikErrorNoNetwork error)
+            catch (Exception error) when (error is BranoVikErrorNoNetwork || error.InnerException is BranoVikErrorNoNetwork)
             {
 
                 BranoVikClientController.DisplayNoNetworkAlert(this);

@@ -14,9 +14,18 @@ namespace ZalroDex
 	public class SettingsPage : BusyContentPage
 	{
 		Switch autoUpload;
+		BranoVikUploader.ChangedEventHandler uploaderStartStopChanged;
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
+			BranoVikUploader.GetInstance().StartStopChanged -= uploaderStartStopChanged;
+			BranoVikUploader.GetInstance().StartStopChanged += uploaderStartStopChanged;
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			BranoVikUploader.GetInstance().StartStopChanged -= uploaderStartStopChanged;
 		}
 
 		public SettingsPage () : base(true)
@@ -764,8 +773,13 @@ namespace ZalroDex
 
 			// When the uploader starts or stops by itself, this keeps the stored option and the
 			// switch in step with its real state. Setting IsToggled here raises Toggled again,
-			// which re-enters this handler.
-			uploader.StartStopChanged += (bool started) =>
+			// which re-enters this handler, so it is attached once, and only while the page is
+			// shown.
+			if (uploaderStartStopChanged != null)
+			{
+				return;
+			}
+			uploaderStartStopChanged = (bool started) =>
 			{
 				BranovikApp.options.autoUpload = started;
 				autoUpload.IsToggled = started;
@@ -774,6 +788,7 @@ namespace ZalroDex
 					await BranovikApp.options.Save(BranoVikClientController.GetInstance().me.login);
 				}, this, true);
 			};
+			uploader.StartStopChanged += uploaderStartStopChanged;
 		}	
 		public void OnWifiOnlyToggled(System.Object sender, ToggledEventArgs e)
 		{

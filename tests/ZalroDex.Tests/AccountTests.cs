@@ -31,6 +31,11 @@ namespace ZalroDex.Tests
             UI.WaitForPage<InviteContactsPage1>();
             var user = TestServer.Store.UserByLogin(u.Login);
             Assert.Equal((u.Email, "pet"), (user.Email, user.Clue));
+            using (var rsa = System.Security.Cryptography.RSA.Create())
+            {
+                rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(user.PublicKey), out _);
+                Assert.Equal(2048, rsa.KeySize);
+            }
 
             UI.Tap(BranoVikLoc.Continue);
             UI.WaitForPage<MyNetworkPage>(); // no phone contacts: InviteContactsPage2 leads to the root page

@@ -18,7 +18,7 @@ namespace ZalroDex.Tests
         [Fact]
         public void BrowseMyFoldersWithRefreshAndAContactsSharedRoot()
         {
-            var (owner, viewer, network) = Files.Contacts(() => { Files.Upload("Trips/rome.txt"); Files.Upload("plan.txt", 500); },
+            var (owner, viewer, _) = Files.Contacts(() => { Files.Upload("Trips/rome.txt"); Files.Upload("plan.txt", 500); },
                 () => Files.Upload("Music/a.ogg"));
             AppHost.WaitFor(() => Files.ShownRows().Take(2).SequenceEqual(new[] { viewer.Login, owner.Login }), "network rows");
             Files.TapRow(viewer.Login);
@@ -32,14 +32,19 @@ namespace ZalroDex.Tests
             var detail = UI.WaitForPage<DetailFilePage>();
             AppHost.WaitFor(() => UI.Tree(detail).OfType<Label>().Any(l => l.Text == viewer.Login), "owner line");
 
-            AppHost.RunOnMain(() => network.Navigation.PopToRootAsync());
+            AppHost.RunOnMain(() => Platform.CurrentPage.Navigation.PopToRootAsync());
             UI.WaitForPage<MyNetworkPage>();
             Files.TapRow(owner.Login);
             var root = UI.WaitForPage<BranoVikNodePage>();
             Assert.Equal(owner.Login, root.Title);
             Assert.Equal(new[] { "Trips", "plan.txt" }, Files.Rows());
-            Files.TapRow("Trips");
+            lock (TestServer.Store) // the first open waits for the server meanwhile: the taps after it are ignored
+            {
+                for (int tap = 0; tap < 3; tap++) Files.TapRow("Trips");
+            }
             AppHost.WaitFor(() => Files.ShownRows().SequenceEqual(new[] { "rome.txt" }), "contact's folder");
+            System.Threading.Thread.Sleep(500);
+            Assert.Equal(new[] { owner.Login, "Trips" }, AppHost.RunOnMain(() => root.Navigation.NavigationStack.Skip(1).Select(p => p.Title).ToArray()));
         }
 
         [Fact]
@@ -55,8 +60,17 @@ namespace ZalroDex.Tests
             UI.WaitForPage<DetailFilePage>();
             UI.TapText(BranoVikLoc.Open);
             var pictures = UI.WaitForPage<PictureBrowserPage>();
-            string[] urls = AppHost.RunOnMain(() => ((string[])UI.Tree(pictures).OfType<CarouselView>().Single().ItemsSource));
-            Assert.Equal(pic, Files.Fetch(urls.Single()));
+            var carousel = AppHost.RunOnMain(() => UI.Tree(pictures).OfType<CarouselView>().Single());
+            Assert.Equal(pic, Files.Fetch(((string[])carousel.ItemsSource).Single()));
+            AppHost.RunOnMain(() => // a pinch zooms the picture pinched, not the carousel
+            {
+                var image = ((StackLayout)carousel.ItemTemplate.CreateContent()).Children.OfType<FFImageLoading.Forms.CachedImage>().Single();
+                IPinchGestureController pinch = image.GestureRecognizers.OfType<PinchGestureRecognizer>().Single();
+                pinch.SendPinchStarted(image, new Point(0.5, 0.5));
+                pinch.SendPinch(image, 2, new Point(0.5, 0.5));
+                pinch.SendPinchEnded(image);
+                Assert.Equal((1.0, 2.0), (carousel.Scale, image.Scale));
+            });
 
             AppHost.RunOnMain(() => files.Navigation.PopToRootAsync());
             UI.WaitForPage<MyNetworkPage>();
@@ -100,7 +114,7 @@ namespace ZalroDex.Tests
             UI.OpenMenu<OnThisDevicePage>(BranoVikLoc.OnThisDevice);
             Assert.Equal(new[] { "keep.bin" }, Files.Rows());
             Files.TapRow("keep.bin");
-            UI.WaitForPage<DetailOfflineFilePage>();
+            var offlineDetail = UI.WaitForPage<DetailOfflineFilePage>();
             AppHost.AnswerNextAlert(true);
             UI.TapText(BranoVikLoc.Delete);
             UI.WaitForPage<OnThisDevicePage>();
@@ -116,6 +130,7 @@ namespace ZalroDex.Tests
                 AppHost.AnswerNextAlert(true);
                 UI.TapText(BranoVikLoc.Download);
                 AppHost.WaitFor(() => detail.ToolbarItems.Any(t => t.Command != null), "transfers button");
+                Assert.DoesNotContain(AppHost.RunOnMain(() => offlineDetail.ToolbarItems.ToList()), t => t.Command != null); // a page left no longer follows
                 AppHost.RunOnMain(() => ((IMenuItemController)detail.ToolbarItems.First(t => t.Command != null)).Activate());
                 UI.WaitForPage<TransfersPage>();
                 AppHost.WaitFor(() => Files.ShownRows().SequenceEqual(new[] { "later.bin" }), "running download listed");
@@ -140,10 +155,14 @@ namespace ZalroDex.Tests
         {
             var u = Users.New("folder");
             byte[] a = Files.Upload("Album/a.txt", 4000), b = Files.Upload("Album/b.txt", 65000);
+            Files.Upload("Album/Inner/c.txt", 5000);
             Users.LogIn(u);
+            // Without contacts (the bot's deleted) the owner is looked up on the server, after the page is built.
+            AppHost.RunOnMain(() => BranoVikClientController.GetInstance().DeleteContactById(null, ZalroDex.Server.Store.BotId));
             Files.TapRow(u.Login);
             Files.TapRow("Album", infoButton: true);
-            UI.WaitForPage<DetailFolderPage>();
+            var folder = UI.WaitForPage<DetailFolderPage>();
+            AppHost.WaitFor(() => UI.Tree(folder).OfType<Label>().Any(l => l.Text == u.Login), "owner line");
             var confirm = AppHost.AnswerNextAlert(true);
             UI.TapText(BranoVikLoc.Download);
             Assert.Equal(BranoVikLoc.DoYouWantToDownloadFolder, UI.Message(confirm));
@@ -153,7 +172,14 @@ namespace ZalroDex.Tests
 
             UI.OpenMenu<OnThisDevicePage>(BranoVikLoc.OnThisDevice);
             Files.TapRow("Album");
-            AppHost.WaitFor(() => Files.ShownRows().SequenceEqual(new[] { "a.txt", "b.txt" }), "kept folder's files");
+            AppHost.WaitFor(() => Files.ShownRows().SequenceEqual(new[] { "a.txt", "b.txt", "Inner" }), "kept folder's files");
+            Files.TapRow("Inner", infoButton: true);
+            UI.WaitForPage<DetailOfflineFolderPage>();
+            AppHost.AnswerNextAlert(true);
+            UI.TapText(BranoVikLoc.Delete);
+            AppHost.WaitFor(() => Files.ShownRows().SequenceEqual(new[] { "a.txt", "b.txt" }), "inner folder gone");
+            BranoVikNode album = AppHost.RunOnMain(() => BranoVikDownloader.GetInstance().GetOfflineFiles().Single(n => n.name == "Album"));
+            Assert.Equal((69000L, 2), (album.size, album.nbFiles));
             AppHost.RunOnMain(() => Platform.CurrentPage.Navigation.PopAsync());
             Files.TapRow("Album", infoButton: true);
             UI.WaitForPage<DetailOfflineFolderPage>();

@@ -27,9 +27,15 @@ namespace ZalroDex.Tests
             Files.Upload("cv.txt", 3000);
             Users.LogIn(u);
             var me = UI.OpenMenu<DetailMePage>(u.Login);
-            string[] texts = AppHost.RunOnMain(() => UI.Tree(me).OfType<Label>().Select(l => l.Text).ToArray());
+            string[] Texts() => UI.Tree(Platform.CurrentPage).OfType<Label>().Select(l => l.Text).ToArray();
+            string[] texts = AppHost.RunOnMain(Texts);
             Assert.Contains(BranoVikLoc.Offer1GB, texts);
             Assert.Contains(ValueConverter.SizeToString((1L << 30) - 3000), texts);
+
+            TestServer.Store.AddOrder(TestServer.Store.UserByLogin(u.Login).Id, 2); // 100 GB paid meanwhile: a pull shows it
+            AppHost.RunOnMain(() => UI.Tree(me).OfType<Refractored.XamForms.PullToRefresh.PullToRefreshLayout>().Single().RefreshCommand.Execute(null));
+            AppHost.WaitFor(() => Texts().Contains(BranoVikLoc.Offer100GB), "refreshed profile");
+            Assert.Contains(ValueConverter.SizeToString((100L << 30) - 3000), AppHost.RunOnMain(Texts));
             UI.TapText(BranoVikLoc.Browse);
             Files.TapRow("cv.txt");
             UI.WaitForPage<DetailFilePage>();
@@ -101,7 +107,13 @@ namespace ZalroDex.Tests
             Files.Upload("memo.txt");
             Files.Upload("other.txt");
             Users.LogIn(u);
+            Files.TapRow(u.Login);
+            Files.TapRow("memo.txt");
+            var left = UI.WaitForPage<DetailFilePage>();
+            AppHost.RunOnMain(() => left.Navigation.PopAsync());
+            UI.WaitForPage<BranoVikNodePage>();
             Files.Keep("memo.txt");
+            Assert.DoesNotContain(BranoVikLoc.Share, AppHost.RunOnMain(() => UI.Tree(left).OfType<Label>().Select(l => l.Text).ToList())); // a page left no longer follows
             AppHost.RunOnMain(() => BranovikApp.Instance.Offline = true);
             UI.WaitForPage<OnThisDevicePage>();
             Assert.Equal(new[] { "memo.txt" }, Files.Rows());

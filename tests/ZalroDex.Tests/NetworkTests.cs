@@ -143,9 +143,17 @@ namespace ZalroDex.Tests
                 new[] { ("Member", member.Email), ("Friend", "friend@example.org"), ("Pal", "pal@example.org") }
                 .Select(c => $"{{\"name\":\"{c.Item1}\",\"email\":\"{c.Item2}\",\"photo\":null}}")) + "]");
             var u = Users.SignUpOnRegisterPage();
-            UI.WaitForPage<InviteContactsPage1>();
+            var first = UI.WaitForPage<InviteContactsPage1>();
             UI.Tap(BranoVikLoc.Continue);
             UI.WaitForPage<InviteContactsPage3>();
+            // Both pages under it keep their own background picture.
+            var pages = AppHost.RunOnMain(() => first.Navigation.NavigationStack.ToList());
+            Assert.Equal(new[] { typeof(InviteContactsPage1), typeof(InviteContactsPage2) }, pages.Select(p => p.GetType()));
+            foreach (Page page in pages)
+            {
+                var background = (BackgroundImage)((ContentPage)page).Content;
+                Assert.Same(background, AppHost.RunOnMain(() => background.Children.OfType<Image>().Single().Parent));
+            }
             string[] Rows() => AppHost.RunOnMain(() => ((IEnumerable<DeviceContact>)ShownList().ItemsSource).Select(c => c.Email).ToArray());
             string[] Invited() => TestServer.Store.EmailInvites.Where(i => i.FromUserId == TestServer.Store.UserByLogin(u.Login).Id).Select(i => i.Email).ToArray();
             Assert.Equal(new[] { member.Email }, Rows());

@@ -69,7 +69,7 @@ namespace ZalroDex.Droid
         }
         public static void startActivity(Activity activity, string videoUrl, string backgroundUrl, bool isAudio)
         {
-            Intent intent = new Intent(activity, typeof(PlayerActivity));
+            Intent intent = new Intent(activity, typeof(CastPlayerActivity));
             // An absolute path gets a file scheme, so BuildMediaSource reads it through
             // FileDataSource instead of HTTP.
             if (videoUrl.StartsWith("/")) { videoUrl = "file://" + videoUrl; }
@@ -243,7 +243,7 @@ namespace ZalroDex.Droid
             InitializePlayer();
         }
 
-        public void OnRequestPermissionsResult(int requestCode, string[] permissions, int[] grantResults)
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
             // An empty result means the request was cut short. The existing comment explains why
             // it is ignored.
@@ -253,7 +253,7 @@ namespace ZalroDex.Droid
                 // pending and can be safely ignored in this case.
                 return;
             }
-            if (grantResults[0] == (int)Permission.Granted)
+            if (grantResults[0] == Permission.Granted)
             {
                 InitializePlayer();
             }
@@ -269,6 +269,7 @@ namespace ZalroDex.Droid
             // Refreshes the start values from the live player first, so the saved state reflects
             // where playback actually is.
             UpdateStartPosition();
+            base.OnSaveInstanceState(outState);
             outState.PutBoolean(KEY_AUTO_PLAY, startAutoPlay);
             outState.PutInt(KEY_WINDOW, startWindow);
             outState.PutLong(KEY_POSITION, startPosition);
@@ -369,7 +370,11 @@ namespace ZalroDex.Droid
                 mediaItems = new MediaQueueItem[] { new MediaQueueItem.Builder(mediaInfo).Build() };
 
                 // The listener keeps the queue built just above, so a cast session started later
-                // plays this same URI.
+                // plays this same URI. A cast player released at stop is made again here.
+                if (castPlayer == null && castContext != null)
+                {
+                    castPlayer = new CastPlayer(castContext);
+                }
                 castPlayer?.SetSessionAvailabilityListener(new CastPLayerSessionListener(castPlayer, mediaItems, playerView));
 
 
@@ -439,8 +444,7 @@ namespace ZalroDex.Droid
             if (castPlayer != null)
             {
                 castPlayer.Release();
-                // castPlayer is only created in OnCreate, so after this it stays null until the
-                // activity is created again.
+                // InitializePlayer makes a new one when the player is built again.
                 castPlayer = null;
             }
         }

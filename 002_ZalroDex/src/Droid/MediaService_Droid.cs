@@ -85,6 +85,7 @@ namespace ZalroDex.Droid
             {
                 counter++;
             }
+            cursor.Close();
             return counter;
         }
 
@@ -122,6 +123,7 @@ namespace ZalroDex.Droid
                 var path = cursor.GetString(colindex);
                 data.Add(path);
             }
+            cursor.Close();
 
             return data.ToArray();
         }
@@ -163,9 +165,15 @@ namespace ZalroDex.Droid
             ICursor cursor = cr.Query(StorageUri, ProjectionAll, selection, null, null);
             if (cursor == null)
                 return null;
-            // If no row matches, MoveToFirst fails and FromCursor reads from an invalid position.
-            cursor.MoveToFirst();
-            return FromCursor(cursor);
+            // A path with no row in the media table gives null, as a null cursor does.
+            if (!cursor.MoveToFirst())
+            {
+                cursor.Close();
+                return null;
+            }
+            MediaFileInfo info = FromCursor(cursor);
+            cursor.Close();
+            return info;
         }
 
         public async Task<bool> StartUploadListener()
@@ -174,8 +182,8 @@ namespace ZalroDex.Droid
         }
 
         /// <summary>
-        /// Copies length bytes from start into a new temp file; the default length allocates an
-        /// impossible buffer, so callers must pass a real size.
+        /// Copies length bytes from start into a new temp file; the default length copies the rest
+        /// of the file.
         /// </summary>
         public MediaChunk CreateChunk(string url, ulong start, ulong length = ulong.MaxValue)
         {
@@ -184,6 +192,7 @@ namespace ZalroDex.Droid
             using (var src = new System.IO.FileStream(url, System.IO.FileMode.Open))
             using (var dst = new System.IO.FileStream(destFilePath, System.IO.FileMode.CreateNew))
             {
+                length = Math.Min(length, (ulong)(src.Length - (long)start));
                 var buffer = new byte[length];
                 src.Seek((long)start, SeekOrigin.Begin);
                 // Read may return fewer bytes than asked near end of file; the returned Size is
@@ -248,8 +257,8 @@ namespace ZalroDex.Droid
                 statusW = await Xamarin.Essentials.Permissions.RequestAsync<Xamarin.Essentials.Permissions.StorageWrite>();
             }
 
-            // Returns true only when read is granted and write is not granted.
-            if (statusR == Xamarin.Essentials.PermissionStatus.Granted && statusW != Xamarin.Essentials.PermissionStatus.Granted)
+            // Returns true only when both read and write are granted.
+            if (statusR == Xamarin.Essentials.PermissionStatus.Granted && statusW == Xamarin.Essentials.PermissionStatus.Granted)
             {
                 return true;
             }

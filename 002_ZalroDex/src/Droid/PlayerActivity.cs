@@ -293,7 +293,7 @@ namespace ZalroDex.Droid
             ReleasePlayer();
         }
 
-        public void OnRequestPermissionsResult(int requestCode, string[] permissions, int[] grantResults)
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults)
         {
             if (grantResults.Length == 0)
             {
@@ -303,7 +303,7 @@ namespace ZalroDex.Droid
             }
             // Only the first result is checked. A grant retries initialization; a denial closes
             // the player.
-            if (grantResults[0] == (int)global::Android.Content.PM.Permission.Granted)
+            if (grantResults[0] == global::Android.Content.PM.Permission.Granted)
             {
                 InitializePlayer();
             }
@@ -319,6 +319,7 @@ namespace ZalroDex.Droid
             // Position is taken from the active player before it is written under the keys
             // OnCreate reads back.
             UpdateStartPosition();
+            base.OnSaveInstanceState(outState);
             outState.PutBoolean(KEY_AUTO_PLAY, startAutoPlay);
             outState.PutInt(KEY_WINDOW, startWindow);
             outState.PutLong(KEY_POSITION, startPosition);
@@ -504,20 +505,28 @@ namespace ZalroDex.Droid
                 castPlayerView.Show();
             }
 
-            // Player state management.
+            // Player state management. Before the first call the old player is the local one,
+            // which InitializePlayer prepared at the saved position and autoplay; while it stays
+            // the current player it is kept as it is.
             long playbackPositionMs = C.TimeUnset;
             bool playWhenReady = true;
-            if (currPlayer != null)
+            BasePlayer previousPlayer = currPlayer ?? player;
+            if (previousPlayer == currentPlayer)
             {
-                int playbackState = currPlayer.PlaybackState;
+                currPlayer = currentPlayer;
+                return;
+            }
+            if (previousPlayer != null)
+            {
+                int playbackState = previousPlayer.PlaybackState;
                 if (playbackState != Com.Google.Android.Exoplayer2.Player.StateEnded)
                 {
-                    playbackPositionMs = currPlayer.CurrentPosition;
-                    playWhenReady = currPlayer.PlayWhenReady;
+                    playbackPositionMs = previousPlayer.CurrentPosition;
+                    playWhenReady = previousPlayer.PlayWhenReady;
                 }
                 // Stop(true) resets the old player, so the two never play at the same time and the
                 // local source has to be prepared again.
-                currPlayer.Stop(true);
+                previousPlayer.Stop(true);
             }
 
             currPlayer = currentPlayer;

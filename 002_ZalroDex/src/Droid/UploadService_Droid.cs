@@ -64,8 +64,11 @@ namespace ZalroDex.Droid
         public void Enqueue(UploadTask task, UInt64 start = 0)
         {
             // The service is started before the count rises, so a fast task's decrement can
-            // briefly precede the increment.
-            Upload(CreateNodeUploadTask(task, start));
+            // briefly precede the increment. A task whose service did not start is not counted.
+            if (!Upload(CreateNodeUploadTask(task, start)))
+            {
+                return;
+            }
             lock (UploadManager.canceled)
             {
                 UploadManager.UploadCount++;
@@ -106,7 +109,7 @@ namespace ZalroDex.Droid
             }
         }
 
-        private void Upload(UploadTask t)
+        private bool Upload(UploadTask t)
         {
             try
             {
@@ -115,11 +118,14 @@ namespace ZalroDex.Droid
 
                 intent.PutExtra("task", serializedTask);
 
-                // Start failures are swallowed, yet Enqueue still counts the task.
                 AndroidApp::Application.Context.StartService(intent);
+                return true;
             }
             catch (Exception)
             {
+                // The uploader takes a service that did not start as a failed upload.
+                BranoVikUploader.GetInstance().OnUploadFinished(t, null);
+                return false;
             }
         }
     }

@@ -27,6 +27,7 @@ namespace Android.App
         protected virtual void OnDestroy() { }
         protected virtual void OnNewIntent(Intent intent) { }
         protected virtual void OnSaveInstanceState(Bundle outState) { }
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
 
         internal void PerformCreate(Bundle state) { OnCreate(state); State = LifeState.Created; }
         internal void PerformStart() { OnStart(); State = LifeState.Started; }
