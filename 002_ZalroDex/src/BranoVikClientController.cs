@@ -369,7 +369,6 @@ namespace ZalroDex
             switch (errorType)
             {
                 case 1:
-                    BranoVikErrorNoNetwork e0 = (BranoVikErrorNoNetwork)errorValue;
                     // On this path the network error is a plain alert with OK, not the go-offline
                     // prompt.
                     await page.DisplayAlert(Translation.BranoVikLoc.NetworkError, Translation.BranoVikLoc.NoNetwork, Translation.BranoVikLoc.OK);
@@ -460,9 +459,7 @@ namespace ZalroDex
         /// </summary>
         public async Task<BranoVikNodePreview> GetNodePreviewById(string nodeId)
         {
-            BranoVikNodePreview node = await realUserClient.GetNodePreview(nodeId);
-
-            return node;
+            return await realUserClient.GetNodePreview(nodeId);
         }
 
         public async Task<BranoVikNode> GetNodeById(Page page, string nodeId, bool forceRefresh = false)
@@ -607,8 +604,8 @@ namespace ZalroDex
             {
                 // True while fewer than five minutes have passed since the last fetch. Only then
                 // is the cached list of received invites reused.
-                bool olderThan5min = _lastFetch.AddMinutes(5).CompareTo(DateTime.Now) > 0;
-                if (olderThan5min)
+                bool fetchedWithin5Min = _lastFetch.AddMinutes(5).CompareTo(DateTime.Now) > 0;
+                if (fetchedWithin5Min)
                 {
                     return _invites;
                 }
@@ -991,15 +988,13 @@ namespace ZalroDex
 
             // Both lookups always run, so the text may be either a login or an email. The hint is
             // requested with the text exactly as typed.
-            UserExists existsLogin = await CheckUserExistsLogin(page, text);
-            oUserExists = existsLogin;
+            oUserExists = await CheckUserExistsLogin(page, text);
             if (oUserExists != null && oUserExists.exists)
             {
                 bExists = oUserExists.exists;
             }
 
-            UserExists exitsMail = await CheckUserExistsEmail(page, text);
-            oUserExists = exitsMail;
+            oUserExists = await CheckUserExistsEmail(page, text);
             if (oUserExists != null && oUserExists.exists)
             {
                 bExists |= oUserExists.exists;
@@ -1397,15 +1392,13 @@ namespace ZalroDex
 
         public async Task<BranoVikContact> SendUserInvite(BranoVikContactUser user)
         {
-            string myNodeKey = me.nodeKey;
             string otherPublicKey = user.publicKey;
 
             // Encrypts this user's own key with the other user's public key, so the other user can
             // read shared content.
             string keyToBeSend = BranoVikCrypto.Encrypt(BranoVikCrypto.GetUserKey(me.id), otherPublicKey);
 
-            BranoVikContact newContact = await realUserClient.InviteUser(me.id, user.id, keyToBeSend);
-            return newContact;
+            return await realUserClient.InviteUser(me.id, user.id, keyToBeSend);
         }
 
         public async Task InviteBotIfNoContacts()
@@ -1800,8 +1793,7 @@ namespace ZalroDex
                     result = realUserClient.GetUploadUrl(filename, parent);
                     _cache.Add(key, result);
 
-                    BranoVikUploadUrl url = await result;
-                    return url.UploadUrl;
+                    return (await result).UploadUrl;
                 }
                 else
                 {

@@ -208,14 +208,14 @@ namespace ZalroDex
         {
             var ret = new string[3];
             var plainText = Encoding.UTF8.GetBytes(data);
-            var salt = Encoding.UTF8.GetBytes(password);
+            var passwordBytes = Encoding.UTF8.GetBytes(password);
             var random = new SecureRandom();
             var iv = new byte[16];
-            var keyBytes = new byte[8];
+            var saltBytes = new byte[8];
             random.NextBytes(iv);
-            random.NextBytes(keyBytes);
+            random.NextBytes(saltBytes);
             var pbkdf2 = new PBKDF2();
-            var key = pbkdf2.GenerateDerivedKey(16, salt, keyBytes, 1024);
+            var key = pbkdf2.GenerateDerivedKey(16, passwordBytes, saltBytes, 1024);
 
             var aes = new CbcBlockCipher(new AesEngine());
             var parameters = new ParametersWithIV(new KeyParameter(key), iv);
@@ -228,17 +228,17 @@ namespace ZalroDex
             var finalOutput = new byte[processedBytes.Length + outputBytes.Length];
             System.Buffer.BlockCopy(processedBytes, 0, finalOutput, 0, processedBytes.Length);
             System.Buffer.BlockCopy(outputBytes, 0, finalOutput, processedBytes.Length, outputBytes.Length);
-            ret[0] = Convert.ToBase64String(keyBytes);
+            ret[0] = Convert.ToBase64String(saltBytes);
             ret[1] = Convert.ToBase64String(iv);
             ret[2] = Convert.ToBase64String(finalOutput);
             return ret;
         }
 
-        static string ToX509PrivateKey(string key, string PRIVATE_KEY)
+        static string ToX509PrivateKey(string key, string label)
         {
             var pem = "";
-            var header = "-----BEGIN " + PRIVATE_KEY + "-----";
-            var footer = "-----END " + PRIVATE_KEY + "-----\n";
+            var header = "-----BEGIN " + label + "-----";
+            var footer = "-----END " + label + "-----\n";
             pem = pem + header;
             for (var i = 0; i < key.Length; i++)
             {
@@ -246,7 +246,7 @@ namespace ZalroDex
                 {
                     pem = pem + "\n";
                 }
-                pem = pem += key[i];
+                pem += key[i];
             }
             pem = pem + "\n";
             pem = pem + footer;
@@ -271,8 +271,7 @@ namespace ZalroDex
             SetMasterKey(password, masterKeySalt);
             var cryptedRsaKeys = GenerateRsaKeys();
             var cryptedNodeKey= GenerateNodeKey();
-            SubscribeRequest subscribeRequest;
-            subscribeRequest = default(SubscribeRequest);
+            SubscribeRequest subscribeRequest = default(SubscribeRequest);
             subscribeRequest.login = login;
             subscribeRequest.password = loginPassword;
             subscribeRequest.salt = masterKeySalt;
@@ -332,15 +331,13 @@ namespace ZalroDex
             RsaPrivateCrtKeyParameters privateKeyParameters;
             try
             {
-                string key = "";
-                key += ToX509PrivateKey(aesKey, "PRIVATE KEY");
+                string key = ToX509PrivateKey(aesKey, "PRIVATE KEY");
                 PemReader pemReader = new PemReader(new System.IO.StringReader(key));
                 privateKeyParameters = (RsaPrivateCrtKeyParameters)pemReader.ReadObject();
             }
             catch (Exception )
             {
-                string key = "";
-                key += ToX509PrivateKey(aesKey, "RSA PRIVATE KEY");
+                string key = ToX509PrivateKey(aesKey, "RSA PRIVATE KEY");
                 PemReader pemReader = new PemReader(new System.IO.StringReader(key));
                 var keyPair = (AsymmetricCipherKeyPair)pemReader.ReadObject();
                 privateKeyParameters = (RsaPrivateCrtKeyParameters)keyPair.Private;
@@ -383,9 +380,9 @@ namespace ZalroDex
             var theIv = Convert.FromBase64String(iv);
             var theSalt = Convert.FromBase64String(salt);
             var cipherText = Convert.FromBase64String(data);
-            var saltedPassword = Encoding.UTF8.GetBytes(password);
+            var passwordBytes = Encoding.UTF8.GetBytes(password);
             PBKDF2 pbkdf2 = new PBKDF2();
-            var key = pbkdf2.GenerateDerivedKey(16, saltedPassword, theSalt, 1024);
+            var key = pbkdf2.GenerateDerivedKey(16, passwordBytes, theSalt, 1024);
 
             var aes = CipherUtilities.GetCipher("AES/CBC/PKCS7PADDING");
             var parameters = new ParametersWithIV(new KeyParameter(key), theIv);

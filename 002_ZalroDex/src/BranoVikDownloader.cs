@@ -29,7 +29,7 @@ namespace ZalroDex {
         /// library uses the bare user id, so the two files never collide and each user gets their
         /// own pair.
         /// </summary>
-        readonly string JSON_KEY_QUEUE = "_dlQueue";
+        readonly string QUEUE_FILE_SUFFIX = "_dlQueue";
         private static BranoVikDownloader singleton;
         private readonly ObservableCollection<BranoVikNode> lstDownloads;       // List of on-going downloads
         private ObservableCollection<BranoVikNode> lstFiles;        // List of already downloaded files
@@ -49,9 +49,8 @@ namespace ZalroDex {
         }
 
         public void SaveQueue() {
-            var login = BranoVikClientController.GetInstance().me.login;
-            var sfx = BranoVikClientController.GetInstance().me.id + JSON_KEY_QUEUE;
-            string path = Path.Combine(fs.GetHomePath(), sfx);
+            var queueFileName = BranoVikClientController.GetInstance().me.id + QUEUE_FILE_SUFFIX;
+            string path = Path.Combine(fs.GetHomePath(), queueFileName);
             lock (loadSaveLock) {
                 string json = JsonConvert.SerializeObject(lstDownloads);
                 fs.WriteTextFile(path, json);
@@ -61,9 +60,8 @@ namespace ZalroDex {
         public void LoadQueue() {
             if (downloader == null)
                 throw new Exception("You must login the BranoVikDownloader first");
-            var login = BranoVikClientController.GetInstance().me.login;
-            var sfx = BranoVikClientController.GetInstance().me.id + JSON_KEY_QUEUE;
-            string path = Path.Combine(fs.GetHomePath(), sfx);
+            var queueFileName = BranoVikClientController.GetInstance().me.id + QUEUE_FILE_SUFFIX;
+            string path = Path.Combine(fs.GetHomePath(), queueFileName);
             List<BranoVikNode> downloadsCopy;
             lock (loadSaveLock) {
                 string json = fs.ReadTextFile(path);
@@ -165,7 +163,7 @@ namespace ZalroDex {
                 return node.LocalFileName;
 
             // nodename is not a valid file name on Android
-            if (Device.RuntimePlatform == "Android") {
+            if (Device.RuntimePlatform == Device.Android) {
                 return Path.Combine(fs.GetStoragePath(), cleanFileName(node.name) + getExtension(node));
             } else {
                 string f = Path.Combine(fs.GetStoragePath(), node.id + getExtension(node));
@@ -276,7 +274,7 @@ namespace ZalroDex {
         /// children. When nodes is null, a snapshot of the library is taken under dlLock.
         /// </summary>
         public List<BranoVikNode> GetListLocalNodes(List<BranoVikNode> nodes = null) {
-            List<BranoVikNode> lsl = new List<BranoVikNode>();
+            List<BranoVikNode> localNodes = new List<BranoVikNode>();
             List<BranoVikNode> lst;
 
             if (nodes == null) {
@@ -290,28 +288,28 @@ namespace ZalroDex {
                 if (node != null) {
                     // Only the node itself is checked for duplicates; children returned by the
                     // recursive call are appended without that check.
-                    if (!lsl.Contains(node)) {
-                        lsl.Add(node);
+                    if (!localNodes.Contains(node)) {
+                        localNodes.Add(node);
                     }
                     if (node.nodes != null && node.nodes.Count > 0) {
                         List<BranoVikNode> nl = GetListLocalNodes(node.nodes);
                         if (nl != null && nl.Count > 0)
-                            lsl.AddRange(nl);
+                            localNodes.AddRange(nl);
                     }
                 }
             }
-            return lsl;
+            return localNodes;
         }
         public List<BranoVikNode> GetListFolderNodes() {
-            List<BranoVikNode> lsl = GetListLocalNodes();
-            List<BranoVikNode> lst = new List<BranoVikNode>(lsl);
+            List<BranoVikNode> folderNodes = GetListLocalNodes();
+            List<BranoVikNode> lst = new List<BranoVikNode>(folderNodes);
 
             foreach (BranoVikNode node in lst) {
                 if (node.type != "folder") {
-                    lsl.Remove(node);
+                    folderNodes.Remove(node);
                 }
             }
-            return lsl;
+            return folderNodes;
         }
 
         private void CheckLocalFilesOkay() {
@@ -360,16 +358,16 @@ namespace ZalroDex {
             loginAbortedOnUnauthorizedError = false;     // Reset unauthorized error
             try {
                 lock (dlLock) {
-                    var sfx = BranoVikClientController.GetInstance().me.id;
-                    string path = Path.Combine(fs.GetHomePath(), sfx.ToString());
+                    var userId = BranoVikClientController.GetInstance().me.id;
+                    string path = Path.Combine(fs.GetHomePath(), userId.ToString());
                     string data = fs.ReadTextFile(path);
                     if (data != null) {
-                        var node = JsonConvert.DeserializeObject<List<BranoVikNode>>(data);
+                        var nodes = JsonConvert.DeserializeObject<List<BranoVikNode>>(data);
                         // Non-file nodes get an "A" prefix and files a "Z" prefix before the name,
                         // so folders are listed ahead of files and each group is ordered by name;
                         // AddOffline uses the same key to keep this order.
                         lstFiles = new ObservableCollection<BranoVikNode>(
-                            from n in node
+                            from n in nodes
                             orderby ((n.type != "file" ? "A" : "Z") + n.name)
                             select n
                         );
@@ -669,8 +667,8 @@ namespace ZalroDex {
         public void SaveDb() {
             lock (dlLock) {
                 string data = JsonConvert.SerializeObject(lstFiles);
-                var sfx = BranoVikClientController.GetInstance().me.id;
-                string path = Path.Combine(fs.GetHomePath(), sfx.ToString());
+                var userId = BranoVikClientController.GetInstance().me.id;
+                string path = Path.Combine(fs.GetHomePath(), userId.ToString());
                 fs.WriteTextFile(path, data);
             }
         }

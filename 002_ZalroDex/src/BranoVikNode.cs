@@ -58,10 +58,10 @@ namespace ZalroDex
             }
             set
             {
-                // Accepts only a value equal to or above the current one, because CompareTo
-                // returns -1, 0 or 1. A lower value is dropped, so progress never moves back, and
-                // listeners are still notified when the value is unchanged.
-                if (_progress.CompareTo(value) < 0.1)
+                // Accepts only a value equal to or above the current one. A lower value is
+                // dropped, so progress never moves back, and listeners are still notified when
+                // the value is unchanged.
+                if (_progress.CompareTo(value) <= 0)
                 {
                     _progress = value;
                     if (PropertyChanged != null)
@@ -211,7 +211,7 @@ namespace ZalroDex
             string img = "";
             // Only the exact state 7 (bits 0, 1 and 2) qualifies, not any other value that has the
             // preview bit. For example, "…/square?x" becomes "…/videocover?k=x".
-            if (previewState == 7 && square != null && mimeType != null && mimeType.StartsWith("video/", StringComparison.OrdinalIgnoreCase))
+            if (previewState == (int)PreviewState.PREVIEW && square != null && mimeType != null && mimeType.StartsWith("video/", StringComparison.OrdinalIgnoreCase))
             {
                 img = square.Replace("/square?", "/videocover?k=");
             }
@@ -294,7 +294,7 @@ namespace ZalroDex
             {
                 return aUrl;
             }
-            return aUrl = HTTPS + aUrl + key + "&" + token;
+            return HTTPS + aUrl + key + "&" + token;
         }
 
         private string GetNodeIcon()
@@ -379,107 +379,107 @@ namespace ZalroDex
 
         public BranoVikNode CloneOffline(BranoVikNode parent = null)
         {
-            BranoVikNode ooo = new BranoVikNode();
+            BranoVikNode clone = new BranoVikNode();
             if (parent != null)
             {
-                ooo.Parent = parent;
+                clone.Parent = parent;
             }
-            ooo.uploadUrl = uploadUrl;
-            ooo.name = name;
-            ooo.parentId = parentId;
+            clone.uploadUrl = uploadUrl;
+            clone.name = name;
+            clone.parentId = parentId;
             // Ancestors and servers are copied into new collections so the clone and the source
             // share no list. Progress and dlRetried start at their defaults.
-            ooo.ancestors = new List<string>(ancestors);
-            ooo.ownerId = ownerId;
-            ooo.size = size;
-            ooo.creationDate = creationDate;
-            ooo.lastUpdateDate = lastUpdateDate;
-            ooo.id = id;
-            ooo.nbChildren = nbChildren;
-            ooo.nbFiles = nbFiles;
-            ooo.type = type;
-            ooo.mimeType = mimeType;
-            ooo.fid = fid;
-            ooo.fkey = fkey;
-            ooo.previewState = previewState;
-            ooo.url = url;
-            ooo.icon = icon;
-            ooo.square = square;
-            ooo.poster = poster;
-            ooo.original = original;
-            ooo.servers = null;
+            clone.ancestors = new List<string>(ancestors);
+            clone.ownerId = ownerId;
+            clone.size = size;
+            clone.creationDate = creationDate;
+            clone.lastUpdateDate = lastUpdateDate;
+            clone.id = id;
+            clone.nbChildren = nbChildren;
+            clone.nbFiles = nbFiles;
+            clone.type = type;
+            clone.mimeType = mimeType;
+            clone.fid = fid;
+            clone.fkey = fkey;
+            clone.previewState = previewState;
+            clone.url = url;
+            clone.icon = icon;
+            clone.square = square;
+            clone.poster = poster;
+            clone.original = original;
+            clone.servers = null;
             if (servers != null)
-                ooo.servers = (int?[])servers.Clone();
+                clone.servers = (int?[])servers.Clone();
 
             // Offline epubs get a fixed mime type whatever the server reported.
             if (IsEPUB())
-                ooo.mimeType = "application/epub+zip";
+                clone.mimeType = "application/epub+zip";
 
             // Makes IsOpenable use the mime-only offline rules for the copy.
-            ooo.offline = true;
+            clone.offline = true;
 
-            ooo.AlbumArt = AlbumArt;
-            ooo.VideoCover = VideoCover;
-            ooo.DownloadId = DownloadId;
-            ooo.LocalFileName = LocalFileName;
+            clone.AlbumArt = AlbumArt;
+            clone.VideoCover = VideoCover;
+            clone.DownloadId = DownloadId;
+            clone.LocalFileName = LocalFileName;
 
-            ooo.nodes = new List<BranoVikNode>();
+            clone.nodes = new List<BranoVikNode>();
             if (nodes != null)
             {
                 foreach (BranoVikNode aNode in nodes)
                 {
                     // Each child is cloned with its Parent set to the new copy, so the copied tree
                     // points only to copied nodes. The clone's nodes list is never null.
-                    ooo.nodes.Add(aNode.CloneOffline(ooo));
+                    clone.nodes.Add(aNode.CloneOffline(clone));
                 }
             }
-            return ooo;
+            return clone;
         }
 
         public BranoVikNode CloneWithoutChildren(BranoVikNode parent = null)
         {
-            BranoVikNode ooo = new BranoVikNode();
+            BranoVikNode clone = new BranoVikNode();
             if (parent != null)
             {
-                ooo.Parent = parent;
+                clone.Parent = parent;
             }
-            ooo.uploadUrl = uploadUrl;
-            ooo.name = name;
-            ooo.parentId = parentId;
-            ooo.ancestors = new List<string>(ancestors);
-            ooo.ownerId = ownerId;
-            ooo.size = size;
-            ooo.creationDate = creationDate;
-            ooo.lastUpdateDate = lastUpdateDate;
-            ooo.id = id;
-            ooo.nbChildren = nbChildren;
-            ooo.nbFiles = nbFiles;
-            ooo.type = type;
-            ooo.mimeType = mimeType;
-            ooo.fid = fid;
-            ooo.fkey = fkey;
-            ooo.previewState = previewState;
-            ooo.url = url;
-            ooo.icon = icon;
-            ooo.square = square;
-            ooo.poster = poster;
-            ooo.original = original;
-            ooo.servers = null;
+            clone.uploadUrl = uploadUrl;
+            clone.name = name;
+            clone.parentId = parentId;
+            clone.ancestors = new List<string>(ancestors);
+            clone.ownerId = ownerId;
+            clone.size = size;
+            clone.creationDate = creationDate;
+            clone.lastUpdateDate = lastUpdateDate;
+            clone.id = id;
+            clone.nbChildren = nbChildren;
+            clone.nbFiles = nbFiles;
+            clone.type = type;
+            clone.mimeType = mimeType;
+            clone.fid = fid;
+            clone.fkey = fkey;
+            clone.previewState = previewState;
+            clone.url = url;
+            clone.icon = icon;
+            clone.square = square;
+            clone.poster = poster;
+            clone.original = original;
+            clone.servers = null;
             if (servers != null)
-                ooo.servers = (int?[])servers.Clone();
+                clone.servers = (int?[])servers.Clone();
 
             if (IsEPUB())
-                ooo.mimeType = "application/epub+zip";
+                clone.mimeType = "application/epub+zip";
 
             // Also marked offline, but nodes stays null rather than empty.
-            ooo.offline = true;
+            clone.offline = true;
 
-            ooo.AlbumArt = AlbumArt;
-            ooo.VideoCover = VideoCover;
-            ooo.DownloadId = DownloadId;
-            ooo.LocalFileName = LocalFileName;
+            clone.AlbumArt = AlbumArt;
+            clone.VideoCover = VideoCover;
+            clone.DownloadId = DownloadId;
+            clone.LocalFileName = LocalFileName;
 
-            return ooo;
+            return clone;
         }
 
         public bool hasPreview()

@@ -100,7 +100,7 @@ namespace ZalroDex
 		/// <returns>-1 if synchro has been interrupted by the user, otherwise the number of enqueued files</returns>
 		private async Task<int> Sync()
 		{
-			int count = await Task.Run( async () =>
+			return await Task.Run( async () =>
 			{
 				int count = 0;
 				string[] files = new string[0];
@@ -168,7 +168,6 @@ namespace ZalroDex
 
 				return count;
 			} );
-			return count;
 		}
 		/// <summary>
 		/// Singleton
@@ -450,8 +449,8 @@ namespace ZalroDex
 			{
 				// A non-JSON reply is read as "start-end/total". Example: "0-1048575/5000000"
 				// resumes from byte 1048576; a nonzero start restarts the upload.
-				string[] dates = data.Split( '-', '/' );
-				if ( dates.Length != 3 || !UInt32.TryParse( dates[ 0 ], out uint start ) || !UInt32.TryParse( dates[ 1 ], out uint end ) || !UInt32.TryParse( dates[ 2 ], out uint total ) )
+				string[] rangeParts = data.Split( '-', '/' );
+				if ( rangeParts.Length != 3 || !UInt32.TryParse( rangeParts[ 0 ], out uint start ) || !UInt32.TryParse( rangeParts[ 1 ], out uint end ) || !UInt32.TryParse( rangeParts[ 2 ], out uint total ) )
 				{
 					this.Retry( task );
 					return;
@@ -494,7 +493,7 @@ namespace ZalroDex
 			// A retry always restarts from byte 0 with a new session id.
 			task.Start = 0;
 			task.Retry++;
-			task.SessionId = task.SessionId = string.Format("{0}-{1:X10}", BranoVikClientController.GetInstance().me.id, new Random().Next( 0x1000000 ) ).ToLower();
+			task.SessionId = string.Format("{0}-{1:X10}", BranoVikClientController.GetInstance().me.id, new Random().Next( 0x1000000 ) ).ToLower();
 			uploadService.Enqueue( task );
 			this.PropertyChanged?.Invoke( this, new PropertyChangedEventArgs( "CurrentUpload" ) );
 		}

@@ -138,9 +138,9 @@ namespace ZalroDex
                         // The full contact list is fetched and scanned one by one; a match stops
                         // the flow before an invite is sent.
                         var contacts = await BranoVikClientController.GetInstance().GetContacts(this, false);
-                        foreach(var contactL in contacts)
+                        foreach(var contact in contacts)
                         {
-                            if (user.id == contactL.user.id)
+                            if (user.id == contact.user.id)
                             {
                                 await DisplayAlert("", BranoVikLoc.UserAlreadyInContacts, BranoVikLoc.OK);
                                 return;
@@ -227,8 +227,7 @@ namespace ZalroDex
     public class LegalPage : ContentPage
     {
         /// <summary>
-        /// With true the page shows the terms URL, otherwise the legal notice URL; the variable
-        /// names are swapped against what they load.
+        /// With true the page shows the terms URL, otherwise the legal notice URL.
         /// </summary>
         public LegalPage(bool termAndCondition=false)
         {
@@ -237,18 +236,18 @@ namespace ZalroDex
             Title = BranoVikLoc.LegalStuff.ToUpper();
 
             if (termAndCondition){
-                WebView latestRTWebPage = new BranovikWebView
+                WebView termsWebView = new BranovikWebView
                 {
                     Source = BranoVikLoc.URL_TERMS
                 };
-                Content = latestRTWebPage;
+                Content = termsWebView;
 
             } else {
-                WebView termsAndConditonsWeb = new BranovikWebView
+                WebView legalWebView = new BranovikWebView
                 {
                     Source = BranoVikLoc.URL_LEGAL
                 };
-                Content = termsAndConditonsWeb;
+                Content = legalWebView;
             }
 
         }

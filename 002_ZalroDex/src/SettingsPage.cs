@@ -191,7 +191,7 @@ namespace ZalroDex
 			Switch cellularSwitch = new Switch	{
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Center,
-				WidthRequest = (Device.RuntimePlatform == "Android"?2:1)*SizeHelper.LineHeightMedium,
+				WidthRequest = (Device.RuntimePlatform == Device.Android?2:1)*SizeHelper.LineHeightMedium,
 				HeightRequest = (SizeHelper.LineHeightMedium-SizeHelper.Margin),
 			};
 			// The stored value is applied before the handler is attached, so building the page
@@ -202,7 +202,7 @@ namespace ZalroDex
 			Switch dlQualitySwitch = new Switch	{
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Center,
-				WidthRequest = (Device.RuntimePlatform == "Android"?2:1)*SizeHelper.LineHeightMedium,
+				WidthRequest = (Device.RuntimePlatform == Device.Android?2:1)*SizeHelper.LineHeightMedium,
 				HeightRequest = (SizeHelper.LineHeightMedium-SizeHelper.Margin),
 			};
 			// The stored value is set before subscribing, for the same reason as the cellular
@@ -213,7 +213,7 @@ namespace ZalroDex
 			autoUpload = new Switch	{
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Center,
-				WidthRequest = (Device.RuntimePlatform == "Android"?2:1)*SizeHelper.LineHeightMedium,
+				WidthRequest = (Device.RuntimePlatform == Device.Android?2:1)*SizeHelper.LineHeightMedium,
 				HeightRequest = (SizeHelper.LineHeightMedium-SizeHelper.Margin),
 			};
 			// Set before subscribing. Otherwise an enabled option would re-run the permission flow
@@ -224,7 +224,7 @@ namespace ZalroDex
 			Switch wifiSwitch = new Switch	{
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Center,
-				WidthRequest = (Device.RuntimePlatform == "Android"?2:1)*SizeHelper.LineHeightMedium,
+				WidthRequest = (Device.RuntimePlatform == Device.Android?2:1)*SizeHelper.LineHeightMedium,
 				HeightRequest = (SizeHelper.LineHeightMedium-SizeHelper.Margin),
 			};
 			// The switch is labelled "allow cellular" but the option is stored as "Wi-Fi only", so
@@ -656,8 +656,7 @@ namespace ZalroDex
 			// Account data is cleared first and the controller is logged out next, before the root
 			// page is replaced. This way the start page is built with no logged-in user.
 			BranovikApp.Instance.DeleteAccount();
-			BranoVikClientController branovikClientController = BranoVikClientController.GetInstance();
-			branovikClientController.Logout();
+			BranoVikClientController.GetInstance().Logout();
 
 			// Replacing MainPage drops the whole navigation stack, so the back button cannot
 			// return to this page after logout.

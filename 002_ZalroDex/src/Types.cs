@@ -5,14 +5,14 @@ namespace ZalroDex
     public enum PreviewState 
     {
         NO_PREVIEW = 0,
-        ICON = 0 + 1,
+        ICON = 1,
         /// <summary>
-        /// Values are 0, 1, 4, 7, 8 and 16, written as sums; they are not consecutive, so any
-        /// stored or transmitted number must match exactly.
+        /// Values are 0, 1, 4, 7, 8 and 16; they are not consecutive, so any stored or
+        /// transmitted number must match exactly.
         /// </summary>
-        PREVIEW_NO_ICON = 2 + 2,
-        PREVIEW = 2 + 2 + 2 + 1,
-        COMPUTING = 2 + 2 + 2 + 1 + 1,
+        PREVIEW_NO_ICON = 4,
+        PREVIEW = 7,
+        COMPUTING = 8,
         /// <summary>
         /// ERROR is 16, clear of all lower values.
         /// </summary>
