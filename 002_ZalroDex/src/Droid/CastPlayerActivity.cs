@@ -327,9 +327,9 @@ namespace ZalroDex.Droid
 
                 player = playerBuilder.Build();
 
-                player.PlayWhenReady = (startAutoPlay);
+                player.PlayWhenReady = startAutoPlay;
 
-                playerView.Player = (player);
+                playerView.Player = player;
                 playerView.SetPlaybackPreparer(this);
 
                 // Both bundles are the intent extras, so only the intent supplies the cover art
@@ -413,7 +413,7 @@ namespace ZalroDex.Droid
             /// </summary>
             public void OnCastSessionAvailable()
             {
-                playerView.Player = (castPlayer);
+                playerView.Player = castPlayer;
                 castPlayer.LoadItems(mediaItems, /* startIndex= */ 0, /* positionMs= */ 0, /* repeatMode= */ 0);
             }
             public void OnCastSessionUnavailable()
@@ -497,11 +497,11 @@ namespace ZalroDex.Droid
             // Decode image in background.
             protected override Bitmap RunInBackground(params string[] urls)
             {
-                string urlConnection = urls[0];
+                string url = urls[0];
                 Bitmap myBitmap = null;
                 try
                 {
-                    myBitmap = BitmapFactory.DecodeStream(new Java.Net.URL(urlConnection).OpenStream());
+                    myBitmap = BitmapFactory.DecodeStream(new Java.Net.URL(url).OpenStream());
                     // DecodeStream returns null for data it cannot decode. A generic image is then
                     // fetched instead. If either fetch throws, the result is null.
                     if (myBitmap == null)
@@ -566,7 +566,7 @@ namespace ZalroDex.Droid
                                 (MediaCodecRenderer.DecoderInitializationException)cause;
                         // Decoder errors are told apart in this order: a failed decoder query,
                         // then a missing secure decoder, then no decoder at all for the MIME type.
-                        if ((Java.Lang.Throwable)decoderInitializationException.Cause is MediaCodecUtil.DecoderQueryException)
+                        if (decoderInitializationException.Cause is MediaCodecUtil.DecoderQueryException)
                         {
                             errorString = activity.ApplicationContext.GetString(Resource.String.error_querying_decoders);
                         }

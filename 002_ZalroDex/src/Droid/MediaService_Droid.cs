@@ -77,7 +77,6 @@ namespace ZalroDex.Droid
             ICursor cursor = cr.Query(StorageUri, ProjectionData, selection, SelectionArgs, "");
             if (cursor == null)
                 return 0;
-            var data = new List<string>();
             int counter = 0;
             // Counting walks every row of the cursor, so cost grows with the number of matching
             // files.
@@ -96,7 +95,7 @@ namespace ZalroDex.Droid
             ICursor cursor;
             // From API 26 the limit is passed as a query argument; older versions get the sort
             // order only, with no row limit.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 Bundle queryArgs = new Bundle();
                 queryArgs.PutInt(ContentResolver.QueryArgLimit, limit);
@@ -134,7 +133,6 @@ namespace ZalroDex.Droid
             // Assumes the path starts with StoragePath plus a separator; a shorter path makes
             // Substring throw.
             string url = data.Substring(StoragePath.Length + 1);
-            ulong size = (ulong)cursor.GetLong(cursor.GetColumnIndex(MediaStore.Files.FileColumns.Size));
             long dateAdded = cursor.GetLong(cursor.GetColumnIndex(MediaStore.Files.FileColumns.DateAdded));
             long dateModified = cursor.GetLong(cursor.GetColumnIndex(MediaStore.Files.FileColumns.DateModified));
             // Filename is prefixed with the local add time, e.g. "2021-03-04 10:15:00-IMG_1.jpg",
@@ -214,7 +212,7 @@ namespace ZalroDex.Droid
             try
             {
                 // On older versions, or if the check throws, the method reports true.
-                if ((int)Build.VERSION.SdkInt >= 23)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     return Android.OS.Environment.IsExternalStorageManager;
                 }
@@ -240,7 +238,7 @@ namespace ZalroDex.Droid
         public async Task<bool> RequestAuthorization()
         {
             // Below API 23 permissions are granted at install, so no runtime request is made.
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 return true;
             }

@@ -400,7 +400,7 @@ namespace ZalroDex.Droid
             // ever passed.
             mediaSource = mediaSources.Length == 1 ? mediaSources[0] : new ConcatenatingMediaSource(mediaSources);
 
-            MediaMetadata customMetadata = new MediaMetadata(1);
+            MediaMetadata customMetadata = new MediaMetadata(MediaMetadata.MediaTypeMovie);
             // The title is always put, even when null; the artist only when it is non-empty.
             string title = getExtra(Intent.Extras, Intent.Extras, TITLE_EXTRA);
             customMetadata.PutString(MediaMetadata.KeyTitle, title);
@@ -708,8 +708,7 @@ namespace ZalroDex.Droid
             // The agent string combines the app name with BranovikHttpClient.USER_AGENT and is
             // used for every HTTP media request.
             string userAgent = global::Com.Google.Android.Exoplayer2.Util.Util.GetUserAgent(this, BranovikHttpClient.USER_AGENT);
-            DefaultHttpDataSourceFactory httpDataSourceFactory = new DefaultHttpDataSourceFactory(userAgent);
-            return httpDataSourceFactory;
+            return new DefaultHttpDataSourceFactory(userAgent);
         }
 
 

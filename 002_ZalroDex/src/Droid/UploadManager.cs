@@ -38,14 +38,14 @@ namespace ZalroDex.Droid
 
         private static bool clear = false;
         private static bool isPaused = false;
-        private static HttpClient current = new HttpClient();
+        private static HttpClient httpClient = new HttpClient();
         private static BranoVikUploader Uploader = null;
 
         public static void init(BranoVikUploader u)
         {
             UploadManager.Uploader = u;
-            current.DefaultRequestHeaders.Remove("User-Agent");
-            current.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", BranovikHttpClient.USER_AGENT);
+            httpClient.DefaultRequestHeaders.Remove("User-Agent");
+            httpClient.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", BranovikHttpClient.USER_AGENT);
         }
 
         public static void Clear()
@@ -113,12 +113,12 @@ namespace ZalroDex.Droid
                 {
                     lock (UploadManager.canceled)
                     {
-                        var isCanceled = UploadManager.canceled.Find(t => task.SessionId == t);
-                        if (isCanceled != null)
+                        var canceledSessionId = UploadManager.canceled.Find(t => task.SessionId == t);
+                        if (canceledSessionId != null)
                         {
                             // The cancel entry is consumed so the same session id can be uploaded
                             // again later.
-                            UploadManager.canceled.Remove(isCanceled);
+                            UploadManager.canceled.Remove(canceledSessionId);
                             break;
                         }
                         else
@@ -153,7 +153,7 @@ namespace ZalroDex.Droid
                         throw new Exception("chunk should not be null");
                     }
                     task.ChunkFilePath = chunk.Path;
-                    string data = MakeUploadRequest(UploadManager.current, task, chunk.Size);
+                    string data = MakeUploadRequest(UploadManager.httpClient, task, chunk.Size);
                     var status = ParseUploadResult(data);
                     // A (0,0,0) result means the server sent the node list, so the upload is
                     // complete.
@@ -175,7 +175,7 @@ namespace ZalroDex.Droid
             }
             catch (Exception ex)
             {
-                System.Console.WriteLine("Upload: {0} completed with error: {1}", current, ex);
+                System.Console.WriteLine("Upload: {0} completed with error: {1}", httpClient, ex);
                 SendBroadcast(task, 1, null, true);
             }
         }
