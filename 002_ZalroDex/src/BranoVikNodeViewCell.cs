@@ -648,9 +648,9 @@ namespace ZalroDex
                 {
                     // The chosen stream is dereferenced right away, so a null from stream
                     // selection would throw rather than show the "no preview" alert.
-                    var videoStreams = BranoVikClientController.GetAudioStream(previewMedia.streams);
+                    var audioStream = BranoVikClientController.GetAudioStream(previewMedia.streams);
                     pictureUrl = previewMedia.albumart;
-                    url = videoStreams.url;
+                    url = audioStream.url;
 
                     // The album art is stored on the node so that playing the same file offline
                     // later can show the same picture.
@@ -701,8 +701,8 @@ namespace ZalroDex
                 var previewVideo = preview.preview;
                 if (previewVideo != null)
                 {
-                    var videoStreams = BranoVikClientController.GetVideoStream(previewVideo.streams);
-                    url = videoStreams.url;
+                    var videoStream = BranoVikClientController.GetVideoStream(previewVideo.streams);
+                    url = videoStream.url;
 
                     // The cover is stored on the node, and the offline video player reuses it
                     // later.

@@ -251,7 +251,7 @@ namespace ZalroDex
                         }
                         else if(this.mode == MODE_POST)
                         {
-                            var ret = await BranoVikClientController.GetInstance().PostFacebookMessage(null, BranoVikLoc.FacebookMessage, answer.user);
+                            await BranoVikClientController.GetInstance().PostFacebookMessage(null, BranoVikLoc.FacebookMessage, answer.user);
                         }
                 }
 

@@ -338,10 +338,10 @@ namespace ZalroDex
             await this.httpClient.PostAsync<Object>(BranovikHttpClient.Url("users", fromUserId.ToString(), "invites"), new BranoVikInviteEmailRequest(contacts, subject, message, login));
 		}
 
-		public async Task SendClue(string test)
+		public async Task SendClue(string loginOrEmail)
 		{
             await this.httpClient.PostAsync<Object>(BranovikHttpClient.Url("sendclue"), new { 
-                   message = test});
+                   message = loginOrEmail});
 		}
 
         public async Task PostFacebookMessage(string facebookMessage, BranoVikUser me) 

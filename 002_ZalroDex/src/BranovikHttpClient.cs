@@ -90,7 +90,7 @@ namespace ZalroDex
 		private string login;
 		private string password;
 
-		private DateTime latestHttpCall;
+		private DateTime lastSignInTime;
 		private static readonly string BASE_URL = System.Environment.GetEnvironmentVariable("ZALRODEX_API_URL") ?? "https://files.example";
 		private static readonly string BASE_URL_HOST = "files.example";
 		private static readonly string BASE_URL_SCHEME = "https";
@@ -269,8 +269,8 @@ namespace ZalroDex
 		private async Task<bool> ReLogin()
 		{
 			// The window starts at the last sign-in, not at the last request, because
-			// latestHttpCall is only set by OAuth2Async and by a successful re-login.
-			if (this.latestHttpCall.AddSeconds(MAX_HTTP_TIMESPAN).CompareTo(DateTime.Now) > 0)
+			// lastSignInTime is only set by OAuth2Async and by a successful re-login.
+			if (this.lastSignInTime.AddSeconds(MAX_HTTP_TIMESPAN).CompareTo(DateTime.Now) > 0)
 			{
 				return false;
 			}
@@ -286,7 +286,7 @@ namespace ZalroDex
 				if (token != null && !String.IsNullOrEmpty(token.access_token))
 				{
 					this.SetOAuth2Token(token);
-					this.latestHttpCall = DateTime.Now;
+					this.lastSignInTime = DateTime.Now;
 				}
 			}catch(Exception)
 			{
@@ -313,7 +313,7 @@ namespace ZalroDex
 			// restarts the session window.
 			this.login = login;
 			this.password = password;
-			this.latestHttpCall = DateTime.Now;
+			this.lastSignInTime = DateTime.Now;
 
 			String formContent = new BranoVikQueryStr()
 			{

@@ -53,7 +53,7 @@ namespace ZalroDex
             // Bound to the shared controller, so every page shows the same loading progress.
             prgTransfer.BindingContext = BranoVikClientController.GetInstance();
             prgTransfer.SetBinding(ProgressBar.ProgressProperty, new Binding("Loading"));
-            prgTransfer.SetBinding(ActivityIndicator.IsVisibleProperty,
+            prgTransfer.SetBinding(VisualElement.IsVisibleProperty,
                 new Binding("Loading", BindingMode.OneWay, converter: new LoadingToVisibility()));
 
             stckBusy = new StackLayout
@@ -157,7 +157,7 @@ namespace ZalroDex
                 new Rectangle(0, 0, 1, 1));
 
             stckBusy.BindingContext = this;
-            stckBusy.SetBinding(ActivityIndicator.IsVisibleProperty,
+            stckBusy.SetBinding(VisualElement.IsVisibleProperty,
                 new Binding("IsBusy", BindingMode.OneWay));
             actIdRunning.SetBinding(ActivityIndicator.IsVisibleProperty,
                 new Binding("IsBusy", BindingMode.OneWay));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using FFImageLoading.Forms;
-using Xamarin.Forms;
 
 namespace ZalroDex{
 	/// <summary>

@@ -28,7 +28,7 @@ namespace ZalroDex
                 // The downloaded image is cached for 300 days.
                 return new UriImageSource()
                 {
-                    Uri = new Uri((string)value),
+                    Uri = new Uri(url),
                     CachingEnabled = true,
                     CacheValidity = new TimeSpan(300, 0, 0, 0)
                 };

@@ -43,8 +43,8 @@ namespace ZalroDex
       btnInviteAll = new Button { BackgroundColor = BranovikColor.BlueSky, CornerRadius = 0, Text = "  " + (BranoVikLoc.InviteAllContacts) + "  ", TextColor = Color.White };
       btnInviteAll.Clicked += OnButtonInviteAllClicked;
 
-      var strContactsRegistered = contacts.Count + " " + BranoVikLoc.ContactsMissingOnBranoVik;
-      lblContactsNotRegistered = new Label { Text = strContactsRegistered, TextColor = Color.Gray };
+      var strContactsNotRegistered = contacts.Count + " " + BranoVikLoc.ContactsMissingOnBranoVik;
+      lblContactsNotRegistered = new Label { Text = strContactsNotRegistered, TextColor = Color.Gray };
 
       lstContacts = new ListView
       

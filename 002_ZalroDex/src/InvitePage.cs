@@ -83,7 +83,7 @@ namespace ZalroDex
             grdInviteActions.Children.Add (btnSMS,0,0);
             grdInviteActions.Children.Add (btnEmail,1,0);
 
-            var stackMain = new ScrollView
+            stckMain = new ScrollView
             {
                 Content = new StackLayout
                 {
@@ -103,7 +103,6 @@ namespace ZalroDex
             };
             // stckMain must be assigned before Prepare(), which is given the content the base page
             // lays out.
-            stckMain = stackMain;
             Prepare();
             // Set after Prepare(), which presumably creates absLayout.
             absLayout.BackgroundColor = Color.Transparent;

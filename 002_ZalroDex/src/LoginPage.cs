@@ -65,7 +65,7 @@ namespace ZalroDex
                 btnLoginFacebook.IsVisible = false;
             }
 
-            var stackMain = new ScrollView
+            stckMain = new ScrollView
             {
                 Content = new StackLayout
                 {
@@ -81,7 +81,6 @@ namespace ZalroDex
                     }
                 }
             };
-            stckMain = stackMain;
             // Each input is disabled while IsBusy is true, so a second login cannot start during a
             // request.
             txtNicknameOrEmail.SetBinding(IsEnabledProperty, nameof(IsBusy), converter: NotConverter);

@@ -27,7 +27,7 @@ namespace ZalroDex
                 HorizontalTextAlignment = TextAlignment.Center,
             };           
 
-            var imgProgressBar = new ProgressBar
+            var progressBar = new ProgressBar
             {
                 BackgroundColor = Color.Transparent,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -36,8 +36,8 @@ namespace ZalroDex
 
             // The bar follows the controller's Loading value, so progress reported during
             // CheckAndDoLogin shows here without this page touching it.
-            imgProgressBar.BindingContext = BranoVikClientController.GetInstance();
-            imgProgressBar.SetBinding(ProgressBar.ProgressProperty, new Binding("Loading"));
+            progressBar.BindingContext = BranoVikClientController.GetInstance();
+            progressBar.SetBinding(ProgressBar.ProgressProperty, new Binding("Loading"));
 
             actBusy = new ActivityIndicator
             {
@@ -62,7 +62,7 @@ namespace ZalroDex
                         {
                             lblConnect,
                             actBusy,
-                            imgProgressBar,
+                            progressBar,
                         },
                     },
                 },

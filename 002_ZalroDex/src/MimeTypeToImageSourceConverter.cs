@@ -27,14 +27,14 @@ namespace ZalroDex
             {
                 return "mimetype_none";
             }
-            // Split always returns at least one element, so FirstPart[0] exists even when the
+            // Split always returns at least one element, so parts[0] exists even when the
             // input has no slash.
-            var FirstPart = mime.Split('/');
-            if (FirstPart == null || FirstPart.Length < 1)
+            var parts = mime.Split('/');
+            if (parts == null || parts.Length < 1)
             {
                 return "mimetype_none";
             }
-            string type = FirstPart[0];
+            string type = parts[0];
             if (!MimeTypeFileImageMap.ContainsKey(type))
             {
                 return "mimetype_none";

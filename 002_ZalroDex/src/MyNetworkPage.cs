@@ -206,12 +206,12 @@ namespace ZalroDex
 					});
 
 					// Login of the user
-					Label labelFileName = new Label()
+					Label labelLogin = new Label()
 					{
 						LineBreakMode = LineBreakMode.TailTruncation
 					};
-					labelFileName.SetBinding(Label.TextProperty, "login");
-					labelFileName.SetBinding(Label.TextColorProperty, new Binding
+					labelLogin.SetBinding(Label.TextProperty, "login");
+					labelLogin.SetBinding(Label.TextColorProperty, new Binding
 					{
 						Path = "node",
 						Converter = BusyContentPage.NodeColorConverter
@@ -262,7 +262,7 @@ namespace ZalroDex
 									VerticalOptions = LayoutOptions.CenterAndExpand,
 									HorizontalOptions = LayoutOptions.FillAndExpand,
 									Spacing = 0,
-									Children = {labelFileName,
+									Children = {labelLogin,
 												new StackLayout{
 													Orientation = StackOrientation.Horizontal,
 													Children = {
@@ -327,8 +327,8 @@ namespace ZalroDex
 				// unlimitedUntil counts seconds since the Unix epoch; a null value shows as 1
 				// January 1970. The date is built as an unspecified DateTime, so no time zone
 				// conversion happens.
-				DateTime dtRenderDate = new DateTime(1970, 1, 1);
-				DateTime unlimitedUntil = dtRenderDate.AddSeconds(user.unlimitedUntil.GetValueOrDefault());
+				DateTime epoch = new DateTime(1970, 1, 1);
+				DateTime unlimitedUntil = epoch.AddSeconds(user.unlimitedUntil.GetValueOrDefault());
 
 				Label lblPurge = new Label
 				{
@@ -348,8 +348,8 @@ namespace ZalroDex
 				};
 				reactivateButton.Clicked += async (sender, e) =>
 				{
-					BuyPage back = new BuyPage();
-					await this.Navigation.PushAsync(back);
+					BuyPage buyPage = new BuyPage();
+					await this.Navigation.PushAsync(buyPage);
 				};
 
 				stckInner.Children.Add(reactivateButton);

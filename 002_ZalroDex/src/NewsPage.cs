@@ -108,11 +108,11 @@ namespace ZalroDex
 				ValueConverter.OneWay((int count) => count == 0)));
 
             BranoVikUser user = BranoVikClientController.GetInstance().me;
-            DateTime time = new DateTime(1970, 1, 1);
+            DateTime epoch = new DateTime(1970, 1, 1);
             // unlimitedUntil is read as Unix seconds added to the 1970-01-01 epoch; a null value
             // gives the epoch itself, so the recovery message then shows 1 January 1970. The kind
             // is unspecified, so no time zone shift is applied before formatting.
-            DateTime date = time.AddSeconds((double)user.unlimitedUntil.GetValueOrDefault());
+            DateTime date = epoch.AddSeconds(user.unlimitedUntil.GetValueOrDefault());
             Label overload = new Label()
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
@@ -309,7 +309,6 @@ namespace ZalroDex
                                 nodeCollection.Add(node);
                             }
                             allNodes.Add(nodeCollection);
-                            imageUrl = null;
 						}
                         lstNews.ItemsSource = allNodes;
 

@@ -108,7 +108,7 @@ namespace ZalroDex
 			};
 
 
-			Label lblLock = new Label()
+			Label lblNothingOnDevice = new Label()
 			{
 				HorizontalOptions = LayoutOptions.CenterAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand,
@@ -120,8 +120,8 @@ namespace ZalroDex
 
 			// The label binds to the flat collection, so it shows only when that collection holds
 			// zero files, even in grouped mode.
-			lblLock.BindingContext = lstFiles;
-			lblLock.SetBinding(Label.IsVisibleProperty, new Binding("Count", BindingMode.Default,
+			lblNothingOnDevice.BindingContext = lstFiles;
+			lblNothingOnDevice.SetBinding(Label.IsVisibleProperty, new Binding("Count", BindingMode.Default,
 																		  ValueConverter.OneWay<int, bool>(count => count == 0)));
 
 
@@ -186,7 +186,7 @@ namespace ZalroDex
 				lstNodes.HasUnevenRows = true;
 			}
 
-			mainStack.Children.Add(lblLock);
+			mainStack.Children.Add(lblNothingOnDevice);
 			mainStack.Children.Add(lstNodes);
 
 			Content = mainStack;

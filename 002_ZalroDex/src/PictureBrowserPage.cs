@@ -126,9 +126,7 @@ namespace ZalroDex
 				})
 			};
 
-			var result = carousel;
-
-            Content = result;
+            Content = carousel;
         }
     }
 }

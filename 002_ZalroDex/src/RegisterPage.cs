@@ -292,12 +292,12 @@ namespace ZalroDex
                 string hint = this.txtHint.Text != null ? this.txtHint.Text.Trim() : "";
 
 
-                BranoVikClientController gcc = BranoVikClientController.GetInstance();
+                BranoVikClientController controller = BranoVikClientController.GetInstance();
 
 
                 // Error Handling
                 // Do all verifications and check if it works or not
-                if (await gcc.CheckAndDoRegister(this, nickname, email, pwd, pwd2, hint) == true)
+                if (await controller.CheckAndDoRegister(this, nickname, email, pwd, pwd2, hint) == true)
                 {
                     GoToNextPage();
                 }

@@ -72,9 +72,8 @@ namespace ZalroDex
             Detail.SetValue(NavigationPage.BarBackgroundColorProperty, BranovikColor.BlueSky);
             Detail.SetValue(NavigationPage.BarTextColorProperty, Color.White);
 
-            var m = menuPage.Menu;
             // Runs after Detail is set so the menu highlights the page just shown.
-            m.SelectItem(p);
+            menuPage.Menu.SelectItem(p);
 
         }
 
