@@ -419,7 +419,7 @@ namespace ZalroDex
             }
             return null;
         }
-        public static string _testFbToken = null;
+        public static string lastFacebookToken = null;
         public async Task<FacebookAnswer> FacebookConnect(Page page, string token)
         {
             // An empty token returns null without contacting the server.
@@ -427,7 +427,7 @@ namespace ZalroDex
             {
                 return null;
             }
-            _testFbToken = token;
+            lastFacebookToken = token;
 
             int errorType = 0;
             object errorValue = null;

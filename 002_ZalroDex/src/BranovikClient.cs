@@ -348,7 +348,7 @@ namespace ZalroDex
         {
             FacebookPost post = new FacebookPost();
             post.message = facebookMessage;
-            post.accessToken = BranoVikClientController._testFbToken;
+            post.accessToken = BranoVikClientController.lastFacebookToken;
             post.caption = "www.files.example";
             post.description = Translation.BranoVikLoc.FacebookMessageDescription;
             // The login is escaped because it becomes a path segment of the shared link.

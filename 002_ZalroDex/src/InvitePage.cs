@@ -104,7 +104,7 @@ namespace ZalroDex
             // stckMain must be assigned before Prepare(), which is given the content the base page
             // lays out.
             Prepare();
-            // Set after Prepare(), which presumably creates absLayout.
+            // Set after Prepare(), which makes absLayout the page content.
             absLayout.BackgroundColor = Color.Transparent;
         }
 

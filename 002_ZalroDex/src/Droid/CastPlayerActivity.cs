@@ -245,8 +245,7 @@ namespace ZalroDex.Droid
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
-            // An empty result means the request was cut short. The existing comment explains why
-            // it is ignored.
+            // An empty result means the request was cut short.
             if (grantResults.Length == 0)
             {
                 // Empty results are triggered if a permission is requested while another request was already
